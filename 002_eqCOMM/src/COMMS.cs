@@ -332,6 +332,18 @@ namespace eqCOMM
         public const byte DRAIN_LOGIN = 209;
 
     }
+    /// <summary>
+    /// Torque unit codes, in the order of CMM.getUnitStr.
+    /// </summary>
+    public class UNIT
+    {
+        public const int N_m = 0;
+        public const int in_lb = 1;
+        public const int ft_lb = 2;
+        public const int kg_cm = 3;
+        public const int kg_m = 4;
+        public const int cNm = 5;
+    }
     public class CMM               // Task Command Code
     {
         public static System.Resources.ResourceManager RM = null;

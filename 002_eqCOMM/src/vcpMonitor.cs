@@ -17,6 +17,11 @@ namespace eqCOMM
         UNKNOW = 0,
         DISCOVERY = 0,
         FOUND = 1,
+        FIRED = 2,
+        CLOSED = 3,
+        DONE_W = 4,
+        TORQSTRM = 5,
+        REENUM = 6,
 
         LOADINFO = 0x20,
         DRAINADC,
