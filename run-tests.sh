@@ -2,7 +2,7 @@
 # Builds everything and runs all tests under Mono and Xvfb; prints "N passed, F failed" at the end.
 set -u
 cd "$(dirname "$0")"
-dotnet build BrisaLix.sln -v q -nologo || exit 1
+dotnet build BrisaLix.sln -v q -nologo -clp:ErrorsOnly || exit 1
 gcc -shared -fPIC -O2 -o stubs/tool/ptyfix.so stubs/tool/ptyfix.c -ldl || exit 1
 runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3" -name xunit.console.exe -path '*net48*' | head -1)
 log=$(mktemp)

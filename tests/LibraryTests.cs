@@ -204,7 +204,7 @@ namespace Tests
     {
         class Hex : HexUpDown
         {
-            public void Validate() => ValidateEditText();
+            public void Check() => ValidateEditText();
         }
 
         [Fact]
@@ -212,14 +212,14 @@ namespace Tests
         {
             var h = new Hex { Maximum = 0x400 };
             h.Text = "0xff";
-            h.Validate();
+            h.Check();
             Assert.Equal(255, h.Value);
             Assert.Equal("0x00FF", h.Text);
             h.Text = "FFFF";
-            h.Validate();
+            h.Check();
             Assert.Equal(0x400, h.Value);
             h.Text = "zz";
-            h.Validate();
+            h.Check();
             Assert.Equal(0x400, h.Value);
             Assert.Equal("0x0400", h.Text);
         }
