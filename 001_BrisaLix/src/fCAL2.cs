@@ -1189,6 +1189,7 @@ namespace BrisaLix
                 Thread.Sleep(10);
                 bQueue = null;
             }
+            vcpdaemon?.close();
             if (beater != null)
             {
                 beater.Change(Timeout.Infinite, Timeout.Infinite);
