@@ -68,6 +68,11 @@ namespace Tests
             Thread.Sleep(1000);
         }
 
+        /// <summary>Silences the tool (and its port) until Resume.</summary>
+        public void Pause() => Process.Start("pkill", $"-STOP -f {Rig.PathOf(Port + ".fw")}").WaitForExit();
+
+        public void Resume() => Process.Start("pkill", $"-CONT -f {Rig.PathOf(Port + ".fw")}").WaitForExit();
+
         public void Dispose()
         {
             Process.Start("kill", $"-TERM {launcher.Id}").WaitForExit();
