@@ -183,5 +183,148 @@ namespace Tests
                 Assert.Equal(new DateTime(2026, 1, 20), w.Read(() => w.Get<DateTimePicker>("dpCalDate").Value.Date));
             }
         }
+
+        static void typeColumn(Window w, string grid, int col, params double[] values)
+        {
+            for (int i = 0; i < values.Length; i++) w.Cell(grid, i, col, values[i]);
+        }
+
+        [Fact]
+        public void TorqueFactorsOfAWrenchAreCalculatedAndWrittenPerDirection()
+        {
+            using (new Plug("COM38", "hctw"))
+            using (var w = new Window())
+            {
+                var dev = w.Found();
+                w.Tab("tabReadj");
+                typeColumn(w, "dgvTorque", 1, 40.4, 121.2, 202);
+                w.Click("btnCalTorque");
+                Assert.Equal(1.0, w.CellValue("dgvTorque", 2, 2));
+                Assert.Equal(0.0, w.CellValue("dgvTorque", 2, 3));
+                w.ClickLater("btnWriteTorque");
+                Assert.Equal("Write New Torque Parameters Successful.", Rig.TakeMessage());
+                Assert.Equal(206848, fix32(dev, 0x20));
+                Assert.Equal(204800, fix32(dev, 0x24));
+                Assert.Equal(DateTime.Today.Day | (DateTime.Today.Month << 5) | ((DateTime.Today.Year - 2000) << 9), BitConverter.ToUInt16(mem(dev, 0, 0x38, 2), 0));
+
+                w.Do(() => w.Get<ComboBox>("cmbDirection").SelectedIndex = 1);
+                typeColumn(w, "dgvTorque", 1, -39.6, -118.8, -198);
+                w.Click("btnCalTorque");
+                w.ClickLater("btnWriteTorque");
+                Assert.Equal("Write New Torque Parameters Successful.", Rig.TakeMessage());
+                Assert.Equal(202752, fix32(dev, 0x24));
+
+                w.Cell("dgvTorque", 1, 1, 0);
+                w.ClickLater("btnCalTorque");
+                Assert.Equal("row(2) cell(2) value error!", Rig.TakeMessage());
+                Assert.False(w.Read(() => w.Get<Button>("btnWriteTorque").Enabled));
+            }
+        }
+
+        [Fact]
+        public void TorqueCurveOfATesterIsCalculatedAndWritten()
+        {
+            using (new Plug("COM39", "tester"))
+            using (var w = new Window())
+            {
+                var dev = w.Found();
+                w.Tab("tabReadj");
+                Assert.Equal(7, w.Read(() => w.Get<DataGridView>("dgvTorque").RowCount));
+                typeColumn(w, "dgvTorque", 1, new[] { 20, 35, 70, 140, 210, 280, 350 }.Select(t => t * 1.01).ToArray());
+                w.Click("btnCalTorque");
+                for (int i = 0; i < 7; i++)
+                    Assert.InRange(Convert.ToDouble(w.CellValue("dgvTorque", i, 3)), -0.2, 0.2);
+                w.ClickLater("btnWriteTorque");
+                Assert.Equal("Write New Torque Parameters Successful.", Rig.TakeMessage());
+                Assert.InRange(fix32(dev, 0x24), 2010, 2030);
+                Assert.NotEqual(40000, fix32(dev, 0x20));
+            }
+        }
+
+        [Fact]
+        public void AngleFactorIsCalculatedAndWrittenAndDecimalsSet()
+        {
+            using (new Plug("COM40", "hctw"))
+            using (var w = new Window())
+            {
+                var dev = w.Found();
+                w.Tab("tabReadj");
+                w.Do(() => w.Get<RadioButton>("rbAngle").Checked = true);
+                typeColumn(w, "dgvAngle", 0, 30, 60, 90, 120, 150);
+                typeColumn(w, "dgvAngle", 1, 30.6, 61.2, 91.8, 122.4, 153);
+                typeColumn(w, "dgvAngle", 2, 50, 80, 110, 140, 170);
+                w.Click("btnCaliAngle");
+                Assert.Equal(2.0, w.CellValue("dgvAngle", 4, 3));
+                Assert.InRange(Convert.ToDouble(w.CellValue("dgvAngle", 4, 4)), -0.1, 0.1);
+                w.ClickLater("btnWriteAngleK");
+                Assert.Equal("Write New Angle Parameters Successful.", Rig.TakeMessage());
+                Assert.Equal(2040, fix32(dev, 0x30));
+                w.Click("btnAngleFixP");
+                Assert.Equal(0x11, mem(dev, 0, 0x46, 1)[0]);
+            }
+        }
+
+        [Fact]
+        public void DefaultAngleFactorReplacesAnAbnormalOne()
+        {
+            using (new Plug("COM41", "hctw"))
+            using (var w = new Window())
+            {
+                var dev = w.Found();
+                Assert.Equal(new byte[] { 50, 0, 0, 0 }, COMMS.accParam2(ref dev, 0, 0x30, 4, new byte[] { 50, 0, 0, 0 }));
+                w.Tab("tabReadj");
+                w.Click("btnDone");
+                Assert.Equal("Angle Calibration Parameter abnormal!", Rig.TakeMessage());
+                dev = w.Found();
+                w.Do(() => w.Get<RadioButton>("rbAngle").Checked = true);
+                w.ClickLater("btnDefAnlgeK");
+                Assert.Equal("Default Anlge Parameter Writted", Rig.TakeMessage());
+                Assert.Equal(0xD0E6, fix32(dev, 0x30));
+            }
+        }
+
+        [Fact]
+        public void PagesSwitchAndStaleFactorsCannotBeWritten()
+        {
+            using (new Plug("COM42", "hctw"))
+            using (var w = new Window())
+            {
+                w.Found();
+                Func<bool> switchShown = () => w.Read(() => w.Get<TableLayoutPanel>("tlpSwitch").Visible);
+                Func<bool> writable = () => w.Read(() => w.Get<Button>("btnWriteTorque").Enabled);
+                Assert.False(switchShown());
+                w.Tab("tabReadj");
+                Assert.True(switchShown());
+                w.Do(() => w.Get<RadioButton>("rbAngle").Checked = true);
+                Assert.Equal(0, w.Read(() => w.Get<TabControl>("tabControl1").SelectedIndex));
+                w.Do(() => w.Get<RadioButton>("rbTorque").Checked = true);
+                Assert.Equal(1, w.Read(() => w.Get<TabControl>("tabControl1").SelectedIndex));
+
+                typeColumn(w, "dgvTorque", 1, 40.4, 121.2, 202);
+                w.Click("btnCalTorque");
+                Assert.True(writable());
+                w.Do(() => w.Get<NumericUpDown>("nudTorqPoints").Value = 5);
+                Assert.Equal(5, w.Read(() => w.Get<DataGridView>("dgvTorque").RowCount));
+                Assert.False(writable());
+                w.Do(() => w.Get<NumericUpDown>("nudTorqPoints").Value = 3);
+                Assert.Equal(202.0, w.CellValue("dgvTorque", 2, 1));
+
+                w.Click("btnCalTorque");
+                w.Do(() => w.Get<ComboBox>("cmbDirection").SelectedIndex = 1);
+                Assert.False(writable());
+
+                w.Click("btnCalTorque");
+                w.Do(() =>
+                {
+                    var grid = w.Get<DataGridView>("dgvTorque");
+                    grid.CurrentCell = grid.Rows[0].Cells[1];
+                    grid.BeginEdit(true);
+                    grid.CancelEdit();
+                });
+                Assert.False(writable());
+                w.Tab("tabOverLoad");
+                Assert.False(switchShown());
+            }
+        }
     }
 }
