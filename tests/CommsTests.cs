@@ -106,6 +106,8 @@ namespace Tests
             byte[] ask = { 0xA5, 8, CMD.FIXACCESS, 10, 0, 2, 0, 0 };
             byte[] rsp = URTR.runCmdWaitResp(ref rec, ask, 0);
             Assert.Equal(new byte[] { 0xA5, 10, CMD.FIXACCESS, 10, 0, 2, 0x02, 0x08 }, rsp.Take(8).ToArray());
+            Assert.Equal(rsp, URTR.runCmdWait(ref rec, ask, 0));
+            Assert.Equal(rsp, URTR.runCmdWait(ref rec, ask, new byte[3] { 0, 0, CMD.FIXACCESS }, 500));
             COMMS.closeDevice(ref rec);
         }
 

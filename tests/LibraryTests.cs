@@ -250,6 +250,18 @@ namespace Tests
         }
     }
 
+    public class ParamsTests
+    {
+        [Fact]
+        public void SerialTextBecomesFourBytesWithinItsLimits()
+        {
+            Assert.Equal(0, PARAMS.PAR.stringToSerial(0x802, "98765432", out byte[] b));
+            Assert.Equal(BitConverter.GetBytes(98765432u), b);
+            Assert.Equal(-1, PARAMS.PAR.stringToSerial(0x802, "4294967296", out _));
+            Assert.Equal(-2, PARAMS.PAR.stringToSerial(0x802, "12345678901", out _));
+        }
+    }
+
     public class RegistryTests
     {
         [Fact]

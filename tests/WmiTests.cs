@@ -70,7 +70,7 @@ namespace Tests
             var q = new BlockingCollection<QPACKET>();
             var mon = new VCPMonitor();
             VCPMonitor.setQueue(q);
-            Thread.Sleep(500);
+            Thread.Sleep(1500);    // the watchers start on a thread of their own
             try
             {
                 RCVREC rec;
@@ -100,7 +100,7 @@ namespace Tests
         {
             var ports = new Dictionary<string, RCVREC>();
             var mon = new vcpMonitor(ports);
-            Thread.Sleep(500);
+            Thread.Sleep(1500);    // the watchers start on a thread of their own
             entry("COM24", @"USB\VID_0483&PID_5740\0003");
             Rig.WaitFor(() => ports.ContainsKey("COM24"));
             Assert.Equal(DSTA.UNKNOW, ports["COM24"].state);
