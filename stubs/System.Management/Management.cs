@@ -12,8 +12,8 @@ using System.Threading;
 
 namespace System.Management
 {
-	public enum ImpersonationLevel { Default, Anonymous, Identify, Impersonate, Delegate }
-	public enum AuthenticationLevel { Default, None, Connect, Call, Packet, PacketIntegrity, PacketPrivacy, Unchanged = -1 }
+	public enum ImpersonationLevel { Default, Impersonate }
+	public enum AuthenticationLevel { Default }
 
 	public class ConnectionOptions
 	{
@@ -122,7 +122,6 @@ namespace System.Management
 	{
 		private readonly List<ManagementObject> items;
 		internal ManagementObjectCollection(List<ManagementObject> list) { items = list; }
-		public int Count => items.Count;
 		public IEnumerator<ManagementObject> GetEnumerator() => items.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
 		public void Dispose() { }
