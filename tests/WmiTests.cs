@@ -81,6 +81,7 @@ namespace Tests
                     rec = (RCVREC)p.Tag;
                     Assert.Same(rec, COMMS.portDic["COM23"]);
                     Assert.True(rec.port.IsOpen);
+                    Thread.Sleep(2500);    // a port is seen gone only after a poll saw it there
                 }
                 Assert.True(q.TryTake(out QPACKET r, 8000));
                 Assert.True(r.deviceRemoved);
@@ -104,6 +105,7 @@ namespace Tests
             entry("COM24", @"USB\VID_0483&PID_5740\0003");
             Rig.WaitFor(() => ports.ContainsKey("COM24"));
             Assert.Equal(DSTA.UNKNOW, ports["COM24"].state);
+            Thread.Sleep(2500);
             Dispose();
             Rig.WaitFor(() => ports["COM24"].state == DSTA.REMOVED);
             mon.close();
