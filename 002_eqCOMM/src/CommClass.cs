@@ -123,7 +123,8 @@ namespace eqCOMM
             }
             catch (Exception e)
             {
-                Console.WriteLine("COMMS reader({0}): {1}", dev.portName, e.Message);
+                // Once the port is closed, reading ends quietly, also when the process exits.
+                if (port.IsOpen) Console.WriteLine("COMMS reader({0}): {1}", dev.portName, e.Message);
             }
             dev.listening = false;
         }
