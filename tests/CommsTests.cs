@@ -115,6 +115,12 @@ namespace Tests
         public void PlainAndEncryptedCommandsOnFreshPorts()
         {
             var rec = new RCVREC { portName = "COM11", baud = 115200 };
+            byte[] ask = { 0xA5, 8, CMD.FIXACCESS, 10, 0, 2, 0, 0 };
+            URTR.calcCRC(ask, 0, 6, true);
+            byte[] fix = { 0xA5, 10, CMD.FIXACCESS, 10, 0, 2, 0x02, 0x08 };
+            Assert.Equal(fix, URTR.runCmdWait(ref rec, ask, 0)?.Take(8));
+            Assert.Equal(fix, URTR.runCmdWait(ref rec, ask, new byte[3] { 0, 0, CMD.FIXACCESS }, 500)?.Take(8));
+            Assert.Null(rec.port);
             byte[] rsp = URTR.runCmd(new byte[] { 0xA5, 6, CMD.DISCOVERY, 0, 0, 0 }, ref rec);
             Assert.Equal(12, rsp.Length);
             rec.vProtocol = rsp[5];
@@ -169,7 +175,11 @@ namespace Tests
         static string upgrade(Func<ProgressBar, int> run, out int rc)
         {
             int res = -9;
-            var t = new Thread(() => res = run(new ProgressBar { Maximum = 1000 }));
+            var t = new Thread(() =>
+            {
+                try { res = run(new ProgressBar { Maximum = 1000 }); }
+                catch (Exception e) { Console.WriteLine(e); }
+            }) { IsBackground = true };
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             string msg = Rig.TakeMessage(40000);
@@ -189,6 +199,13 @@ namespace Tests
                 Assert.Equal("Upgrade finished! Please turn on device.", upgrade(p => fwupg.upgradeHYMCUFW(img, "COM15", p), out int rc));
                 Assert.Equal(0, rc);
                 Assert.Equal(blocks.SelectMany(b => b), File.ReadAllBytes(Rig.PathOf("COM15.fw")));
+                File.Delete(Rig.PathOf("COM15.fw"));
+                Assert.Equal("Upgrade finished! Please turn on device.", upgrade(p => fwupg.fw430Upg(img, "COM15", p), out rc));
+                Assert.Equal(blocks.SelectMany(b => b), File.ReadAllBytes(Rig.PathOf("COM15.fw")).Take(3 * 21));
+                File.Delete(Rig.PathOf("COM15.fw"));
+                var uut = new RCVREC { portName = "COM15" };
+                Assert.Equal("Upgrade finished! Please turn on device.", upgrade(p => fwupg.upgradeSTM32FW(img, ref uut, false, p, true), out rc));
+                Assert.Equal(blocks.SelectMany(b => b), File.ReadAllBytes(Rig.PathOf("COM15.fw")));
             }
         }
 
@@ -203,6 +220,13 @@ namespace Tests
                 Assert.Equal("Upgrade finished! Please turn on device.", upgrade(p => fwupg.fwUpgAtmel(img, "COM16", 115200, p), out int rc));
                 Assert.Equal(0, rc);
                 Assert.Equal(packets.SelectMany(b => b), File.ReadAllBytes(Rig.PathOf("COM16.fw")));
+                File.Delete(Rig.PathOf("COM16.fw"));
+                var rec = new RCVREC { portName = "COM16" };
+                Assert.Equal("Upgrade finished! Please turn on device.", upgrade(p => fwupg.upgFWReceiver(img, ref rec, null), out rc));
+                Assert.Equal(0, rc);
+                Assert.Equal(packets.SelectMany(b => b), File.ReadAllBytes(Rig.PathOf("COM16.fw")));
+                var none = new RCVREC { portName = "COM19" };
+                Assert.Equal(-1, fwupg.upgFWReceiver(img, ref none, null));
             }
         }
 
@@ -215,6 +239,15 @@ namespace Tests
                 Rig.WaitFor(() => File.Exists(Rig.PathOf("COM17")));
                 string img = Rig.PathOf("image1.a8");
                 File.WriteAllLines(img, new[] { hex(block(1, 16, true)) });
+                File.WriteAllText(Rig.PathOf("image1.hex"), hex(block(1, 20, false)));
+                Assert.Equal("Unknown Error!", upgrade(p => fwupg.upgradeHYMCUFW(img, "COM17", p), out _));
+                Assert.Equal("Unknown Error!", upgrade(p => fwupg.fw430Upg(img, "COM17", p), out _));
+                var dev = new RCVREC { portName = "COM17" };
+                Assert.Equal("No Response error.", upgrade(p => fwupg.upgFWReceiver(Rig.PathOf("image1.hex"), ref dev, p), out int rc));
+                Assert.Equal(-1, rc);
+                var unopened = new RCVREC { portName = "COM17", port = new System.IO.Ports.SerialPort("COM17") };
+                Assert.Equal("Unknown Error!", upgrade(p => fwupg.upgradeSTM32FW(img, ref unopened, false, p, false), out _));
+                File.WriteAllLines(img, new[] { "A8zz" });
                 Assert.Equal("Unknown Error!", upgrade(p => fwupg.upgradeHYMCUFW(img, "COM17", p), out _));
             }
             finally

@@ -109,9 +109,10 @@ namespace Tests
                 w.Found();
                 for (int n = 0; n < 2; n++)
                 {
+                    DateTime saved = File.GetLastWriteTimeUtc(file);
                     w.ClickLater("btnExpOverLoad");
                     saveAs(file);
-                    Rig.WaitFor(() => File.Exists(file));
+                    Rig.WaitFor(() => File.Exists(file) && File.GetLastWriteTimeUtc(file) != saved);
                     w.Read(() => 0);
                 }
             }
@@ -322,6 +323,21 @@ namespace Tests
                     grid.CancelEdit();
                 });
                 Assert.False(writable());
+
+                // Torque and angle factors share one buffer: only the last calculation can be written.
+                Func<bool> angleWritable = () => w.Read(() => w.Get<Button>("btnWriteAngleK").Enabled);
+                w.Click("btnCalTorque");
+                w.Do(() => w.Get<RadioButton>("rbAngle").Checked = true);
+                typeColumn(w, "dgvAngle", 0, 30, 60, 90, 120, 150);
+                typeColumn(w, "dgvAngle", 1, 30.6, 61.2, 91.8, 122.4, 153);
+                typeColumn(w, "dgvAngle", 2, 50, 80, 110, 140, 170);
+                w.Click("btnCaliAngle");
+                Assert.True(angleWritable());
+                Assert.False(writable());
+                w.Do(() => w.Get<RadioButton>("rbTorque").Checked = true);
+                w.Click("btnCalTorque");
+                Assert.True(writable());
+                Assert.False(angleWritable());
                 w.Tab("tabOverLoad");
                 Assert.False(switchShown());
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using eqCOMM;
 using eqCommon;
 using Xunit;
@@ -91,6 +92,10 @@ namespace Tests
             Assert.Equal(44.3f, r.tTorque, 3);
             Assert.Equal(0.005f, r.upTol, 4);
             Assert.Equal(0.010f, r.downTol, 4);
+            BitConverter.GetBytes(77 | (1u << 16) | (6u << 20) | (2u << 24)).CopyTo(b, 13);   // N.m, mode 6 (torque)
+            r = URTR.getWrcPktRF1(b, 0);
+            Assert.Equal(12.34f, r.mTorque, 3);
+            Assert.Equal(5f, r.tTorque, 3);
         }
 
         [Fact]
@@ -100,6 +105,11 @@ namespace Tests
             Assert.False(URTR.duplicated(rec));
             Assert.True(URTR.duplicated(rec));
             Assert.True(URTR.duplicated(new xWrenchRec { wID = 1, seqno = 0 }));
+            // Past 300 entries only expired ones are pruned: a record of a second ago still repeats.
+            for (ushort n = 1; n <= 300; n++) URTR.duplicated(new xWrenchRec { wID = 0x56, seqno = n });
+            Thread.Sleep(1100);
+            URTR.duplicated(new xWrenchRec { wID = 0x56, seqno = 301 });
+            Assert.True(URTR.duplicated(new xWrenchRec { wID = 0x56, seqno = 1 }));
         }
     }
 
@@ -159,6 +169,7 @@ namespace Tests
             var cur = curveTool();
             Assert.Equal((973.44 + 19968) / 100, cur.calcTorq(39000, 0), 2);
             Assert.Equal(500 * 1024.0 / cur.lowK[0] / 100, cur.calcTorq(500, 0), 4);
+            Assert.Equal((1024.0 * 39000 * 39000 / (50000.0 * 50000) + 39000 * 1024.0 / 2000) / 100, cur.calcTorq(39000, 0, new[] { 50000, 2000, 0 }), 2);
         }
 
         [Fact]

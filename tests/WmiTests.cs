@@ -35,11 +35,13 @@ namespace Tests
         {
             entry("COM21", @"USB\VID_10C4&PID_EA60\0001");
             entry("COM22", @"USB\VID_1A86&PID_7523\0002");
+            entry("COM25", @"USB\VID_F055&PID_2838\0003");
             List<string> all = CMM.getSerialPorts(128);
             Assert.Contains("COM21", all);
             Assert.Contains("COM22", all);
             Assert.Equal(new[] { "COM21" }, CMM.getSerialPorts(1));
             Assert.Equal(new[] { "COM22" }, CMM.getSerialPorts(32));
+            Assert.Equal(new[] { "COM25" }, CMM.getSerialPorts(8));
         }
 
         [Fact]
@@ -86,7 +88,7 @@ namespace Tests
                 Assert.True(q.TryTake(out QPACKET r, 8000));
                 Assert.True(r.deviceRemoved);
                 Assert.Same(rec, r.Tag);
-                Rig.WaitFor(() => !COMMS.portDic.ContainsKey("COM23"));
+                Rig.WaitFor(() => { lock (COMMS.portDic) return !COMMS.portDic.ContainsKey("COM23"); });
                 Assert.Null(rec.port);
             }
             finally
@@ -103,7 +105,7 @@ namespace Tests
             var mon = new vcpMonitor(ports);
             Thread.Sleep(1500);    // the watchers start on a thread of their own
             entry("COM24", @"USB\VID_0483&PID_5740\0003");
-            Rig.WaitFor(() => ports.ContainsKey("COM24"));
+            Rig.WaitFor(() => { lock (ports) return ports.ContainsKey("COM24"); });
             Assert.Equal(DSTA.UNKNOW, ports["COM24"].state);
             Thread.Sleep(2500);
             Dispose();

@@ -950,11 +950,14 @@ namespace BrisaLix
                 if (xDev == null)
                 {
                     // The keys are copied first because portDic can change while this loop runs.
-                    List<string> keys = new List<string>(COMMS.portDic.Keys);
+                    List<string> keys;
+                    lock (COMMS.portDic) keys = new List<string>(COMMS.portDic.Keys);
                     foreach (string key in keys)
                     {
                         RCVREC dev;
-                        if (COMMS.portDic.TryGetValue(key, out dev))
+                        bool known;
+                        lock (COMMS.portDic) known = COMMS.portDic.TryGetValue(key, out dev);
+                        if (known)
                         {
                             // Only idle or closed ports are probed.
                             if (dev.state < DSTA.FIRED || dev.state == DSTA.CLOSED)
@@ -966,30 +969,32 @@ namespace BrisaLix
                         }
                     }
                 }
-                if (xDev != null)
+                // The tool is read once a pass: the UI thread clears xDev when the tool is removed.
+                RCVREC curDev = xDev;
+                if (curDev != null)
                 {
                     // Timeouts count from acctime. While streaming torque the limit is 30 s, and
                     // while re-enumerating it is 15 s. In any other state the first 3 s pass
                     // quietly, discovery is sent until 5 s, and after that the tool is removed.
-                    if (xDev.acctime < DateTime.Now)
+                    if (curDev.acctime < DateTime.Now)
                     {
-                        double mseconds = (DateTime.Now - xDev.acctime).TotalMilliseconds;
-                        if (xDev.state == DSTA.TORQSTRM)
+                        double mseconds = (DateTime.Now - curDev.acctime).TotalMilliseconds;
+                        if (curDev.state == DSTA.TORQSTRM)
                         {
                             if (mseconds > 30000)
                             {
-                                xDev.state = DSTA.CLOSED;
+                                curDev.state = DSTA.CLOSED;
                                 // Removal is posted as a packet so that torqueThread does the
                                 // teardown and the UI changes happen on the UI thread.
-                                bQueue?.Add(new QPACKET { deviceRemoved = true, Tag = xDev });
+                                bQueue?.Add(new QPACKET { deviceRemoved = true, Tag = curDev });
                             }
                         }
-                        else if (xDev.state == DSTA.REENUM)
+                        else if (curDev.state == DSTA.REENUM)
                         {
                             if (mseconds > 15000)
                             {
-                                xDev.state = DSTA.CLOSED;
-                                bQueue?.Add(new QPACKET { deviceRemoved = true, Tag = xDev });
+                                curDev.state = DSTA.CLOSED;
+                                bQueue?.Add(new QPACKET { deviceRemoved = true, Tag = curDev });
                             }
                         }
                         else
@@ -1000,12 +1005,12 @@ namespace BrisaLix
                             else
                                 if (mseconds < 5000)
                             {
-                                COMMS.sendDiscovery(ref xDev);
+                                COMMS.sendDiscovery(ref curDev);
                             }
                             else
                             {
-                                xDev.state = DSTA.CLOSED;
-                                bQueue?.Add(new QPACKET { deviceRemoved = true, Tag = xDev });
+                                curDev.state = DSTA.CLOSED;
+                                bQueue?.Add(new QPACKET { deviceRemoved = true, Tag = curDev });
                             }
                         }
                     }
@@ -1013,7 +1018,7 @@ namespace BrisaLix
                     // the 500 ms sleep, a heartbeat goes out every 5 to 5.5 s.
                     if (this.lastHeartBeat < DateTime.Now.Ticks)
                     {
-                        sendAwakeAck(ref xDev);
+                        sendAwakeAck(ref curDev);
                         this.lastHeartBeat = DateTime.Now.Ticks + 50000000;
                     }
 
@@ -1429,6 +1434,7 @@ namespace BrisaLix
                 Console.WriteLine("\t K1: {0} \t --> {1}", num[1], nk[1]);
                 Console.WriteLine("\t K2: {0} \t --> {1}", num[2], nk[2]);
                 btnWriteTorque.Enabled = true;
+                btnWriteAngleK.Enabled = false;
             }
         }
         /// <summary>
@@ -1514,6 +1520,7 @@ namespace BrisaLix
                 Console.WriteLine("\t K1: {0} \t --> {1}", num[1], nk[1]);
                 Console.WriteLine("\t K2: {0} \t --> {1}", num[2], nk[2]);
                 btnWriteTorque.Enabled = true;
+                btnWriteAngleK.Enabled = false;
             }
         }
 
@@ -1635,7 +1642,7 @@ namespace BrisaLix
                 }
                 if (errf > 0)
                 {
-                    btnWriteTorque.Enabled = false;
+                    btnWriteAngleK.Enabled = false;
                     MessageBox.Show($"row({i + 1}) cell({errf}) value error!");
                     return;
                 }
@@ -1669,6 +1676,7 @@ namespace BrisaLix
                 nuK[2] = (int)Math.Round(ax);
                 nuK[3] = 0;
                 this.btnWriteAngleK.Enabled = true;
+                this.btnWriteTorque.Enabled = false;
             }
         }
 
@@ -2107,8 +2115,9 @@ namespace BrisaLix
             v_hour = (int)(dTi >> 12) & 0x1f;
             v_min = (int)(dTi >> 6) & 0x3f;
             v_sec = (int)(dTi) & 0x3f;
-            // A field out of range leaves dt at the current time and makes the result false.
-            if (v_mon <= 12 && v_mday <= 31 && v_hour <= 24 && v_min <= 60 && v_sec <= 60)
+            // A field out of range, such as day 0 or 31 April, leaves dt at the current time and
+            // makes the result false.
+            if (v_mon >= 1 && v_mon <= 12 && v_mday >= 1 && v_mday <= DateTime.DaysInMonth(v_year, v_mon) && v_hour < 24 && v_min < 60 && v_sec < 60)
             {
                 dt = new DateTime(v_year, v_mon, v_mday, v_hour, v_min, v_sec);
             }
@@ -2293,6 +2302,7 @@ namespace BrisaLix
             wsht.Columns().AdjustToContents();
             wsht.Cell(rows = rows + 1, 1).SetActive(true);
             wb.Worksheet(1).SetTabActive();
+            bool saved = false;
             try
             {
                 if (fileIsNew)
@@ -2303,12 +2313,15 @@ namespace BrisaLix
                 {
                     wb.Save();
                 }
+                saved = true;
                 // The saved file is opened with the program associated with it.
                 System.Diagnostics.Process.Start(fileName);
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                // Only a failed save is shown; a file saved but not opened is not an error.
+                if (!saved) MessageBox.Show($"Save Excel File Failed:{ex.Message}");
             }
 
         }
@@ -2347,7 +2360,7 @@ namespace BrisaLix
         /// <summary>
         /// Hoff设定复归校正功能,解封功能状态
         /// </summary>
-        private void resetBrisaLixibration(ref RCVREC dd)
+        private bool resetBrisaLixibration(ref RCVREC dd)
         {
             int rc = 0;
             // 0xE4 is the same access that unblocking sends; 0xE5 is sent only here.
@@ -2358,13 +2371,18 @@ namespace BrisaLix
             {
                 rc++;
             }
+            return rc == 0;
         }
 
         private void btnResetCal_Click(object sender, EventArgs e)
         {
             if (xDev != null && xDev.port != null)
             {
-                resetBrisaLixibration(ref xDev);
+                if (!resetBrisaLixibration(ref xDev))
+                {
+                    MessageBox.Show("Reset Calibration Failed!");
+                    return;
+                }
                 powerOff();
             }
         }

@@ -12,21 +12,21 @@ namespace eqCOMM
 {
     /// <summary>
     /// Watches WMI for plug-in and removal of known USB serial adapters and keeps COMMS.portDic in
-    /// step. It posts QPACKET notices to bQueue when one has been set.
+    /// step, under lock (COMMS.portDic). It posts QPACKET notices to bQueue when one has been set.
     /// </summary>
     public class VCPMonitor : IDisposable
     {
         private ManagementEventWatcher insertWatcher;
         private ManagementEventWatcher removeWatcher;
         private ManagementEventWatcher usbWatcher;
+        private Thread monitorThread;
         public static BlockingCollection<QPACKET> bQueue;
         public VCPMonitor()
 
         {
             // The watchers are created on a separate thread. insertWatcher and removeWatcher stay
-            // null until that thread runs, so Dispose or close called right after construction can
-            // throw.
-            Thread monitorThread = new Thread(usbSerialMonitor);
+            // null until that thread has run, so Dispose and close wait for it first.
+            monitorThread = new Thread(usbSerialMonitor);
             monitorThread.Start();
 
         }
@@ -42,6 +42,7 @@ namespace eqCOMM
 
         public void Dispose()
         {
+            monitorThread.Join();
             insertWatcher.Dispose();
             removeWatcher.Dispose();
             usbWatcher?.Dispose();
@@ -49,6 +50,7 @@ namespace eqCOMM
 
         public void close()
         {
+            monitorThread.Join();
             insertWatcher.Stop();
             removeWatcher.Stop();
             usbWatcher?.Stop();
@@ -134,35 +136,38 @@ namespace eqCOMM
 
                 string caption = (string)instance["Caption"];
                 // The caption is expected to look like "Name (COM5)". After splitting on the
-                // parentheses, the port name is the second piece. A caption with more parentheses
-                // would yield a different piece.
+                // parentheses, the port name is the last piece, also when the name has
+                // parentheses of its own.
                 string[] parts = caption.Split(new string[] { "(", ")" }, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length > 1)
                 {
                     if (caption.Contains("COM"))
                     {
-                        string portNo = parts[1];
-                        // Re-inserting a known port only resets its state and does not reopen it
-                        // or post a notice.
-                        if (!COMMS.portDic.ContainsKey(portNo))
+                        string portNo = parts[parts.Length - 1];
+                        lock (COMMS.portDic)
                         {
-                            RCVREC rec = new RCVREC();
-                            rec.portName = portNo;
-                            // The record is opened before it is added to the dictionary and
-                            // announced, so listeners receive a record whose port has already been
-                            // opened.
-                            COMMS.openDevice(ref rec);
-                            rec.state = DSTA.NONE;
-                            COMMS.portDic.Add(portNo, rec);
-                            Console.WriteLine(string.Format("Add port ({0}) to uarts", portNo));
-                            if (bQueue != null)
+                            // Re-inserting a known port only resets its state and does not reopen
+                            // it or post a notice.
+                            if (!COMMS.portDic.ContainsKey(portNo))
                             {
-                                bQueue.Add(new QPACKET { deviceInserted = true, Tag = rec });
+                                RCVREC rec = new RCVREC();
+                                rec.portName = portNo;
+                                // The record is opened before it is added to the dictionary and
+                                // announced, so listeners receive a record whose port has already
+                                // been opened.
+                                COMMS.openDevice(ref rec);
+                                rec.state = DSTA.NONE;
+                                COMMS.portDic.Add(portNo, rec);
+                                Console.WriteLine(string.Format("Add port ({0}) to uarts", portNo));
+                                if (bQueue != null)
+                                {
+                                    bQueue.Add(new QPACKET { deviceInserted = true, Tag = rec });
+                                }
                             }
-                        }
-                        else
-                        {
-                            COMMS.portDic[portNo].state = DSTA.NONE;
+                            else
+                            {
+                                COMMS.portDic[portNo].state = DSTA.NONE;
+                            }
                         }
                     }
                 }
@@ -214,30 +219,33 @@ namespace eqCOMM
                 {
                     if (caption.Contains("COM"))
                     {
-                        string portNo = parts[1];
-                        RCVREC rec;//! for mcu dev
-                        if (COMMS.portDic.TryGetValue(portNo, out rec))
+                        string portNo = parts[parts.Length - 1];
+                        lock (COMMS.portDic)
                         {
-                            // While firmware is being upgraded, the device re-enumerates. The
-                            // entry and its open port are kept so the upgrade can resume on the
-                            // same COM name.
-                            if (rec.state == DSTA.FWUPG)
+                            RCVREC rec;//! for mcu dev
+                            if (COMMS.portDic.TryGetValue(portNo, out rec))
                             {
-                                Console.WriteLine(string.Format("FW Upgrading, temporary Removing {0} ...", portNo));//!  FW ugrading, port stays open
-                            }
-                            else
-                            {
-                                if (bQueue != null)
+                                // While firmware is being upgraded, the device re-enumerates. The
+                                // entry and its open port are kept so the upgrade can resume on the
+                                // same COM name.
+                                if (rec.state == DSTA.FWUPG)
                                 {
-                                    // The removal notice is queued before the port is closed, so
-                                    // the record a consumer reads may already be closed.
-                                    bQueue.Add(new QPACKET { deviceRemoved = true, Tag = rec });
+                                    Console.WriteLine(string.Format("FW Upgrading, temporary Removing {0} ...", portNo));//!  FW ugrading, port stays open
                                 }
-                                COMMS.closeDevice(ref rec);
-                                if (COMMS.portDic.ContainsKey(rec.portName))
+                                else
                                 {
-                                    Console.WriteLine(string.Format("Remove {0} from COMMS.portDic", portNo));
-                                    COMMS.portDic.Remove(rec.portName);
+                                    if (bQueue != null)
+                                    {
+                                        // The removal notice is queued before the port is closed,
+                                        // so the record a consumer reads may already be closed.
+                                        bQueue.Add(new QPACKET { deviceRemoved = true, Tag = rec });
+                                    }
+                                    COMMS.closeDevice(ref rec);
+                                    if (COMMS.portDic.ContainsKey(rec.portName))
+                                    {
+                                        Console.WriteLine(string.Format("Remove {0} from COMMS.portDic", portNo));
+                                        COMMS.portDic.Remove(rec.portName);
+                                    }
                                 }
                             }
                         }
@@ -540,9 +548,7 @@ namespace eqCOMM
                                     }
                                     if ((mask & 8) != 0)
                                     {
-                                        // This checks VID_F505, while the insert handler checks
-                                        // VID_F055. The two lists do not match.
-                                        if (devId.Contains("VID_F505") && devId.Contains("PID_2838"))
+                                        if (devId.Contains("VID_F055") && devId.Contains("PID_2838"))
                                         {
                                             string lastToken = caption.Substring(caption.LastIndexOf("(COM"), caption.Length - caption.LastIndexOf("(COM")).Replace("(", string.Empty).Replace(")", string.Empty);
                                             ports.Add(lastToken);
@@ -587,16 +593,19 @@ namespace eqCOMM
         public static bool loadMonitoredPorts(uint mask)
         {
             List<string> lst = getSerialPorts(mask);
-            COMMS.portDic.Clear();
-            foreach (string portNo in lst)
+            lock (COMMS.portDic)
             {
-                if (!COMMS.portDic.ContainsKey(portNo))
+                COMMS.portDic.Clear();
+                foreach (string portNo in lst)
                 {
-                    RCVREC rec = new RCVREC();
-                    rec.portName = portNo;
-                    rec.port = null;
-                    rec.state = DSTA.NONE;
-                    COMMS.portDic.Add(portNo, rec);
+                    if (!COMMS.portDic.ContainsKey(portNo))
+                    {
+                        RCVREC rec = new RCVREC();
+                        rec.portName = portNo;
+                        rec.port = null;
+                        rec.state = DSTA.NONE;
+                        COMMS.portDic.Add(portNo, rec);
+                    }
                 }
             }
 

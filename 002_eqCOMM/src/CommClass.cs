@@ -19,6 +19,10 @@ namespace eqCOMM
     /// </summary>
     public class COMMS
     {
+        /// <summary>
+        /// The watched ports by name. The USB monitor changes it on its own threads, so it is used
+        /// under lock (portDic).
+        /// </summary>
         public static Dictionary<string, RCVREC> portDic = new Dictionary<string, RCVREC>();
         /// <summary>
         /// The tool whose discovery answer was posted last.
@@ -61,9 +65,16 @@ namespace eqCOMM
             }
             rec.port = port;
             rec.connected = 1;
-            RCVREC dev = rec;
-            new Thread(() => readLoop(dev, port)) { IsBackground = true }.Start();
+            startReader(rec, port);
             return true;
+        }
+
+        /// <summary>
+        /// Starts the reader thread of an open port; it ends when the port is closed.
+        /// </summary>
+        internal static void startReader(RCVREC dev, SerialPort port)
+        {
+            new Thread(() => readLoop(dev, port)) { IsBackground = true }.Start();
         }
 
         public static void closeDevice(ref RCVREC rec)

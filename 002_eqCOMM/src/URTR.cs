@@ -124,8 +124,8 @@ namespace eqCOMM {
     /// <summary>
     /// Unpacks a bit-field clock: sec bits 0-5, min 6-11, hour 12-16, day 17-21, month 22-25,
     /// year-2000 26-31. If any field is out of range the whole value is replaced with the current
-    /// local time rather than just that field. Day is not checked against the month, so 31 February
-    /// still throws in the DateTime constructor.
+    /// local time rather than just that field; a day past the end of its month, such as 30
+    /// February, counts as out of range too.
     /// </summary>
     public static DateTime dateTimeFromLong(long rtc) {
       int err = 0;
@@ -145,7 +145,7 @@ namespace eqCOMM {
       if (mon < 1 || mon > 12) { mon = 1; err++; }
       if (year < 2000 || year > 2063) { year = 2000; err++; }
 
-      if (err == 0) {
+      if (err == 0 && day <= DateTime.DaysInMonth(year, mon)) {
         return new DateTime(year, mon, day, hour, min, sec);
       } else {
         var now = DateTime.Now;
@@ -254,9 +254,10 @@ namespace eqCOMM {
         conState = 1;
         port.Write(fbuff, 0, fbuff.Length);
       }
-      catch (System.UnauthorizedAccessException e) {
+      catch (Exception e) {
         Console.WriteLine(string.Format("runCmdEx()::{0}:{1}", devInfo.portName, e.Message));
         conState = -2;
+        port.Dispose();
       }
 
       stick = (DateTime.Now).Ticks;
@@ -402,7 +403,7 @@ namespace eqCOMM {
         port.Write(cmds, 0, cmds[1]);
         conState = 1;
       }
-      catch (System.UnauthorizedAccessException e) {
+      catch (Exception e) {
         Console.WriteLine("runCmd:{0}, {1}", port.PortName, e.Message);
         conState = -2;
       }
@@ -517,9 +518,9 @@ namespace eqCOMM {
     }
 
     /// <summary>
-    /// Like runCmdWaitResp, but it opens a temporary port if none is held and closes it after. It
-    /// returns devInfo.response as set by the handler, without copying it. 0 means roughly 1 s. The
-    /// whole buff is written, not buff[1] bytes.
+    /// Like runCmdWaitResp, but it opens a temporary port, with a reader, if none is held and closes
+    /// it after. It returns devInfo.response as set by the handler, without copying it. 0 means
+    /// roughly 1 s. The whole buff is written, not buff[1] bytes.
     /// </summary>
     public static byte[] runCmdWait(ref RCVREC devInfo, byte[] buff, int waitTime) {
       int oResult = 0;
@@ -548,6 +549,7 @@ namespace eqCOMM {
           port.DiscardInBuffer();
           port.DiscardOutBuffer();
           devInfo.port = port;
+          COMMS.startReader(devInfo, port);
         }
         catch (Exception e2) {
           Console.WriteLine(e2.ToString());
@@ -623,6 +625,7 @@ namespace eqCOMM {
           port.DiscardInBuffer();
           port.DiscardOutBuffer();
           devInfo.port = port;
+          COMMS.startReader(devInfo, port);
         }
         catch (Exception e2) {
           Console.WriteLine(e2.ToString());
@@ -741,10 +744,10 @@ namespace eqCOMM {
         dup = false;
       }
 
-      // Entries are pruned only after the table passes 300. ctick now holds now+30, so this also
-      // drops live entries that will expire within the next 30 s.
+      // Entries are pruned only after the table passes 300. ctick now holds now+30, so entries
+      // that expired before now are the ones below ctick - 30.
       if (recKey.Count > 300) {
-        foreach (var kvp in recKey.Where(kvp => kvp.Value < ctick).ToList()) {
+        foreach (var kvp in recKey.Where(kvp => kvp.Value < ctick - 30).ToList()) {
           recKey.Remove(kvp.Key);
         }
       }
@@ -971,6 +974,8 @@ namespace eqCOMM {
           break;
 
         case 6: // TORQUE
+          wRec.mTorque = (float)(mValue / fp);
+          wRec.tTorque = (float)(tValue / fp);
           break;
       }
 

@@ -182,8 +182,7 @@ namespace eqCOMM
                         if (kv[0, negative] < 0)
                             tmp = -tmp;
                         tmp += adc1 * 1024 / kv[1, negative];
-                        // Integer division, so an offset under 256 adds nothing here.
-                        tmp += (kv[2, negative]) / 256;
+                        tmp += (kv[2, negative]) / 256.0;
                     }
                 }
                 else
@@ -226,7 +225,7 @@ namespace eqCOMM
             {
                 if (KK[1] != 0)
                 {
-                    tmp = KK[0] * KK[0];
+                    tmp = (double)KK[0] * KK[0];
                     tmp = 1024.0 * adcA * adcA / tmp;
                     if (KK[0] < 0)
                         tmp = -tmp;

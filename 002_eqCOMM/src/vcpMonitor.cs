@@ -41,27 +41,29 @@ namespace eqCOMM
 
     /// <summary>
     /// Watches WMI for serial ports appearing and disappearing, and keeps the shared port
-    /// dictionary keyed by DeviceID.
+    /// dictionary keyed by DeviceID. The dictionary is changed under lock (portDic), so callers
+    /// that use it while the monitor runs lock it too.
     /// </summary>
     public class vcpMonitor
     {
         private ManagementEventWatcher insertWatcher;
         private ManagementEventWatcher removeWatcher;
         private Dictionary<string, RCVREC> mPorts = null;
+        private Thread usbmonitor;
 
         /// <summary>
-        /// The watchers are created on a separate thread, so close() before that thread has run
-        /// finds them null.
+        /// The watchers are created on a separate thread, so close() waits for that thread first.
         /// </summary>
         public vcpMonitor(Dictionary<string, RCVREC> portDic)
         {
             mPorts = portDic;
-            Thread usbmonitor = new Thread(usbSerialMonitor);
+            usbmonitor = new Thread(usbSerialMonitor);
             usbmonitor.Start();
         }
 
         public void close()
         {
+            usbmonitor.Join();
             insertWatcher.Stop();
             removeWatcher.Stop();
         }
@@ -87,15 +89,18 @@ namespace eqCOMM
 
             if (didStr != null)
             {
-                // A port seen again keeps its existing record; nothing is reset.
-                if (!mPorts.ContainsKey(didStr))
+                lock (mPorts)
                 {
-                    RCVREC rec = new RCVREC();
-                    rec.portName = didStr;
-                    rec.port = null;
-                    rec.state = DSTA.UNKNOW;
-                    mPorts.Add(didStr, rec);
-                    Debug.WriteLine(String.Format("Add port ({0}) to uarts", didStr));
+                    // A port seen again keeps its existing record; nothing is reset.
+                    if (!mPorts.ContainsKey(didStr))
+                    {
+                        RCVREC rec = new RCVREC();
+                        rec.portName = didStr;
+                        rec.port = null;
+                        rec.state = DSTA.UNKNOW;
+                        mPorts.Add(didStr, rec);
+                        Debug.WriteLine(String.Format("Add port ({0}) to uarts", didStr));
+                    }
                 }
             }
         }
@@ -125,7 +130,9 @@ namespace eqCOMM
             if (didStr != null)
             {
                 RCVREC u;
-                if (mPorts.TryGetValue(didStr, out u))
+                bool known;
+                lock (mPorts) known = mPorts.TryGetValue(didStr, out u);
+                if (known)
                 {
                     Debug.WriteLine(String.Format("Removing {0} ...", didStr));
                     // The record is only marked REMOVED and stays in the dictionary, left for
@@ -143,7 +150,7 @@ namespace eqCOMM
             WqlEventQuery insertQuery = new WqlEventQuery("SELECT * FROM __InstanceCreationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_SerialPort'");
             WqlEventQuery removeQuery = new WqlEventQuery("SELECT * FROM __InstanceDeletionEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_SerialPort'");
 
-            // The handlers run on WMI threads and change mPorts with no locking.
+            // The handlers run on WMI threads and use mPorts under lock (mPorts).
             insertWatcher.EventArrived += new EventArrivedEventHandler(usbSerialInserted);
             removeWatcher.EventArrived += new EventArrivedEventHandler(usbSerialRemoved);
 

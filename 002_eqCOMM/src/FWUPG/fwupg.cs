@@ -169,14 +169,17 @@ namespace FWUPG
                                                         errCnt++;
                                                     }
                                                 }
-                                                else if (rBuf[idx + 2] == 58)
+                                                else
                                                 {
-                                                    errCnt++;
+                                                    // Other kinds carry no write status and are
+                                                    // passed over; kind 58 counts as an error.
+                                                    if (rBuf[idx + 3] == 58) errCnt++;
+                                                    idx = end;
                                                 }
                                             }
                                         }
                                     }
-                                    else if (rBuf[idx] == 59)
+                                    else if (rBuf[idx] == 59 && rcvLen > idx + 1)
                                     {
                                         if (rBuf[idx + 1] == 0)
                                         {
@@ -192,7 +195,7 @@ namespace FWUPG
                                         }
                                         idx += 2;
                                     }
-                                    else
+                                    else if (rBuf[idx] != 59)
                                     {
                                         Console.WriteLine(string.Format("unknown ACK:[{0:X2}]", rBuf[idx]));
                                         result = 1;
@@ -221,6 +224,8 @@ namespace FWUPG
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                // A bad record line or a port error ends the upgrade as failed.
+                retry = 4;
             }
             pgUpd.Visible = false;
             if (retry == 4)
@@ -264,8 +269,8 @@ namespace FWUPG
 
 		/// <summary>
 		/// This sends a hex-text image as length-prefixed packets to a receiver, reusing the port
-		/// name on dev. It returns -1 if the port does not open or after four CRC rejections, and 0
-		/// otherwise.
+		/// name on dev. It returns -1 if the port does not open or after four CRC rejections or
+		/// unanswered packets, and 0 otherwise.
 		/// </summary>
 		public static int upgFWReceiver(string fileName, ref RCVREC dev, ProgressBar pgUpd)
 		{
@@ -286,8 +291,8 @@ namespace FWUPG
                 dev.port = null;
             }
             SerialPort port;
-            // The deadline is set to now, so the open loop runs once. A port.Open failure throws
-            // out of this method.
+            // The deadline is set to now, so the open loop runs once. A port that does not open
+            // makes the method return -1.
             long deadline = DateTime.Now.Ticks;
             int outIdx, val, nib, pos, idleCnt;
             bool again;
@@ -301,10 +306,10 @@ namespace FWUPG
                 port.Handshake = Handshake.None;
                 port.ReadTimeout = 5000;
                 Console.WriteLine("upg Receiver: Open {0}", dev.portName);
-                port.Open();
-                port.DiscardInBuffer();
                 try
                 {
+                    port.Open();
+                    port.DiscardInBuffer();
                     dev.port = port;
                 }
                 catch (Exception ex)
@@ -313,7 +318,7 @@ namespace FWUPG
                     port.Dispose();
                     Thread.Sleep(100);
                 }
-                // dev.port is assigned before the open check, so the caller's record refers to
+                // dev.port is assigned once the port is open, so the caller's record refers to
                 // this port even if the method fails later.
                 again = !port.IsOpen && DateTime.Now.Ticks < deadline;
             } while (again);
@@ -406,7 +411,8 @@ namespace FWUPG
                     Console.WriteLine("updReceiver():: {0}", ex.Message);
                 }
                 // This waits up to 100 × 10 ms, about 1 second, for any reply. With no reply, pos
-                // does not advance and the same packet is sent again, with no limit.
+                // does not advance and the same packet is sent again, up to four times in all;
+                // crcRetry counts these with CRC errors and is cleared on each acknowledgement.
                 wait = 100;
                 try
                 {
@@ -422,6 +428,13 @@ namespace FWUPG
                 if (wait <= 0)
                 {
                     Console.WriteLine(string.Format("No Response {0} / {1} /{2}", pos, pktLen, size));
+                    if (++crcRetry >= 4)
+                    {
+                        port.Close();
+                        if (pgUpd != null) pgUpd.Visible = false;
+                        MessageBox.Show("No Response error.");
+                        return -1;
+                    }
                 }
                 else
                 {
@@ -448,11 +461,10 @@ namespace FWUPG
                             port.Read(rBuf, 0, 1);
                             switch (rBuf[0])
                             {
-                                // 17 acknowledges the packet. pgUpd is used here without the null
-                                // check made above.
+                                // 17 acknowledges the packet.
                                 case 17:
                                     written += pktLen;
-                                    pgUpd.Value = written * 1000 / size;
+                                    if (pgUpd != null) pgUpd.Value = written * 1000 / size;
                                     Application.DoEvents();
                                     crcRetry = 0;
                                     break;
@@ -467,7 +479,7 @@ namespace FWUPG
                                     else
                                     {
                                         port.Close();
-                                        pgUpd.Visible = false;
+                                        if (pgUpd != null) pgUpd.Visible = false;
                                         Console.WriteLine("\nCRC error. File damaged.\n");
                                         MessageBox.Show("CRC error, File damaged.");
                                         return -1;
@@ -483,7 +495,7 @@ namespace FWUPG
                 }
             }
             port.Close();
-            pgUpd.Visible = false;
+            if (pgUpd != null) pgUpd.Visible = false;
             MessageBox.Show("Upgrade finished! Please turn on device.");
             return 0;
 		}
@@ -643,8 +655,8 @@ namespace FWUPG
 		}
 
 		/// <summary>
-		/// This uses the same "A8" framing as upgradeHYMCUFW at a fixed 115200 baud. Port errors
-		/// are not caught, and it returns 0 on every path that does not throw.
+		/// This uses the same "A8" framing as upgradeHYMCUFW at a fixed 115200 baud. An error
+		/// opening the port is not caught, and it returns 0 on every path that does not throw.
 		/// </summary>
 		public static int fw430Upg(string fileName, string portName, ProgressBar pgUpd)
 		{
@@ -678,119 +690,136 @@ namespace FWUPG
             int lineCount = linStr.Count;
             int retry = 0;
             int blkNo = 0;
-            foreach (string str in linStr)
+            try
             {
-                int len = 0;
-                if (str.Length >= 2 && str[0] == 'A' && str[1] == '8')
+                foreach (string str in linStr)
                 {
-                    blkNo++;
-                    int pktLen = Convert.ToUInt16(str.Substring(2, 2), 16);
-                    pktLen += Convert.ToUInt16(str.Substring(4, 2), 16) << 8;
-                    pktLen = 6 + pktLen * 2 + 4;
-                    int result, errCnt;
-                    for (int i = 0; i < pktLen; i += 2)
+                    int len = 0;
+                    if (str.Length >= 2 && str[0] == 'A' && str[1] == '8')
                     {
-                        cmdBuf[len++] = Convert.ToByte(str.Substring(i, 2), 16);
-                    }
-                    errCnt = 0;
-                    // There are up to 1000 attempts per block, and no attempt count stops the
-                    // file. The retry == 4 test below is true only if block four of the last
-                    // attempts succeeded on its fifth try.
-                    for (retry = 0; retry < 1000; retry++)
-                    {
-                        port.Write(cmdBuf, 0, len);
-                        result = -1;
-                        int rcvLen = 0;
-                        int idx = 0;
-                        int loops = 0;
-                        while (result < 0)
+                        blkNo++;
+                        int pktLen = Convert.ToUInt16(str.Substring(2, 2), 16);
+                        pktLen += Convert.ToUInt16(str.Substring(4, 2), 16) << 8;
+                        pktLen = 6 + pktLen * 2 + 4;
+                        int result, errCnt;
+                        for (int i = 0; i < pktLen; i += 2)
                         {
-                            if (port.BytesToRead > 0) rcvLen += port.Read(rBuf, rcvLen, 256 - rcvLen);
-                            if (rcvLen > idx)
+                            cmdBuf[len++] = Convert.ToByte(str.Substring(i, 2), 16);
+                        }
+                        errCnt = 0;
+                        // There are at most four attempts per block. retry reaches 4 only when all
+                        // four fail, and that value stops the file and picks the error message.
+                        for (retry = 0; retry < 4; retry++)
+                        {
+                            port.Write(cmdBuf, 0, len);
+                            result = -1;
+                            int rcvLen = 0;
+                            int idx = 0;
+                            int loops = 0;
+                            while (result < 0)
                             {
-                                if (rBuf[idx] == 0)
+                                if (port.BytesToRead > 0) rcvLen += port.Read(rBuf, rcvLen, 256 - rcvLen);
+                                if (rcvLen > idx)
                                 {
-                                    Console.WriteLine(string.Format("[{0:X2}/blk:{1}]", rBuf[idx], blkNo));
-                                    idx++;
-                                }
-                                else if (rBuf[idx] == 128)
-                                {
-                                    if (rcvLen > idx + 2)
+                                    if (rBuf[idx] == 0)
                                     {
-                                        int end = idx + 5 + rBuf[idx + 1] + (rBuf[idx + 2] << 8);
-                                        if (rcvLen >= end)
+                                        Console.WriteLine(string.Format("[{0:X2}/blk:{1}]", rBuf[idx], blkNo));
+                                        idx++;
+                                    }
+                                    else if (rBuf[idx] == 128)
+                                    {
+                                        if (rcvLen > idx + 2)
                                         {
-                                            if (rBuf[idx + 3] == 59)
+                                            int end = idx + 5 + rBuf[idx + 1] + (rBuf[idx + 2] << 8);
+                                            if (rcvLen >= end)
                                             {
-                                                Console.Write("blk:{0}>>>", blkNo);
-                                                for (int i = idx; i < end; i++) Console.Write(string.Format("[{0:X2}]", rBuf[i]));
-                                                if (rBuf[idx + 4] == 0)
+                                                if (rBuf[idx + 3] == 59)
                                                 {
-                                                    Debug.WriteLine(string.Format("(Write Flash OK:{0:X2})", rBuf[idx + 4]));
-                                                    result = 0;
-                                                    idx = end;
-                                                    pgUpd.Value = 1000 * blkNo / lineCount;
-                                                    Thread.Sleep(10);
+                                                    Console.Write("blk:{0}>>>", blkNo);
+                                                    for (int i = idx; i < end; i++) Console.Write(string.Format("[{0:X2}]", rBuf[i]));
+                                                    if (rBuf[idx + 4] == 0)
+                                                    {
+                                                        Debug.WriteLine(string.Format("(Write Flash OK:{0:X2})", rBuf[idx + 4]));
+                                                        result = 0;
+                                                        idx = end;
+                                                        pgUpd.Value = 1000 * blkNo / lineCount;
+                                                        Thread.Sleep(10);
+                                                    }
+                                                    else
+                                                    {
+                                                        Debug.WriteLine(string.Format("##Write Flash Failed:{0:X2}", rBuf[idx + 4]));
+                                                        result = 3;
+                                                        idx = end;
+                                                        errCnt++;
+                                                    }
                                                 }
                                                 else
                                                 {
-                                                    Debug.WriteLine(string.Format("##Write Flash Failed:{0:X2}", rBuf[idx + 4]));
-                                                    result = 3;
+                                                    // Other kinds carry no write status and are passed
+                                                    // over; kind 58 counts as an error.
+                                                    if (rBuf[idx + 3] == 58) errCnt++;
                                                     idx = end;
-                                                    errCnt++;
                                                 }
-                                            }
-                                            else if (rBuf[idx + 2] == 58)
-                                            {
-                                                errCnt++;
                                             }
                                         }
                                     }
-                                }
-                                else
-                                {
-                                    // These codes are the device's error replies. Each one ends
-                                    // the attempt with result 1, and the block is then sent again.
-                                    switch (rBuf[idx])
+                                    else
                                     {
-                                        case 81:
-                                            Debug.Write("\nINCORRECT HEADER: ");
-                                            break;
-                                        case 82:
-                                            Debug.Write("\nINCORRECT CHECKSUM: ");
-                                            break;
-                                        case 83:
-                                            Debug.Write("\nPACKET SIZE ZERO: ");
-                                            break;
-                                        case 84:
-                                            Debug.Write("\nPACKET SIZE TOO BIG: ");
-                                            break;
-                                        case 85:
-                                            Debug.Write("\nUNKNOW ERROR: ");
-                                            break;
+                                        // These codes are the device's error replies. Each one
+                                        // ends the attempt with result 1, and the block is then
+                                        // sent again.
+                                        switch (rBuf[idx])
+                                        {
+                                            case 81:
+                                                Debug.Write("\nINCORRECT HEADER: ");
+                                                break;
+                                            case 82:
+                                                Debug.Write("\nINCORRECT CHECKSUM: ");
+                                                break;
+                                            case 83:
+                                                Debug.Write("\nPACKET SIZE ZERO: ");
+                                                break;
+                                            case 84:
+                                                Debug.Write("\nPACKET SIZE TOO BIG: ");
+                                                break;
+                                            case 85:
+                                                Debug.Write("\nUNKNOW ERROR: ");
+                                                break;
+                                        }
+                                        Debug.Write(string.Format("[{0:X2}]\n", rBuf[idx]));
+                                        result = 1;
                                     }
-                                    Debug.Write(string.Format("[{0:X2}]\n", rBuf[idx]));
-                                    result = 1;
+                                }
+                                // An attempt waits up to 300 × 10 ms, about 3 seconds, before it
+                                // counts as timed out. Each pass sleeps, even after a reply has
+                                // arrived.
+                                if (loops++ < 300)
+                                {
+                                    Thread.Sleep(10);
+                                }
+                                else if (result < 0)
+                                {
+                                    result = 2;
+                                    errCnt++;
                                 }
                             }
-                            // An attempt waits up to 600,000 × 10 ms before it counts as timed
-                            // out. Each pass sleeps, even after a reply has arrived.
-                            if (loops++ < 600000)
+                            if (result == 0)
                             {
-                                Thread.Sleep(10);
-                            }
-                            else if (result < 0)
-                            {
-                                result = 2;
-                                errCnt++;
+                                break;
                             }
                         }
-                        if (result == 0)
+                        if (retry == 4)
                         {
                             break;
                         }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                // A bad record line or a port error ends the upgrade as failed.
+                Console.WriteLine(ex.Message);
+                retry = 4;
             }
             pgUpd.Visible = false;
             if (retry == 4)
@@ -814,9 +843,8 @@ namespace FWUPG
 
 		/// <summary>
 		/// When needRst is set, this opens uut.portName itself. Otherwise it reuses uut.port, which
-		/// must already be open and configured; if that port is closed, no block is tried and retry
-		/// stays 0, so success is reported. sleepTag controls whether the sleep command is sent
-		/// afterwards.
+		/// must already be open and configured; if that port is closed, no block is tried and an
+		/// error is reported. sleepTag controls whether the sleep command is sent afterwards.
 		/// </summary>
 		public static int upgradeSTM32FW(string fileName, ref RCVREC uut, bool sleepTag, ProgressBar pgUpd, bool needRst)
 		{
@@ -976,14 +1004,17 @@ namespace FWUPG
                                                     errCnt++;
                                                 }
                                             }
-                                            else if (rBuf[idx + 2] == 58)
+                                            else
                                             {
-                                                errCnt++;
+                                                // Other kinds carry no write status and are passed
+                                                // over; kind 58 counts as an error.
+                                                if (rBuf[idx + 3] == 58) errCnt++;
+                                                idx = end;
                                             }
                                         }
                                     }
                                 }
-                                else if (rBuf[idx] == 59)
+                                else if (rBuf[idx] == 59 && rcvLen > idx + 1)
                                 {
                                     if (rBuf[idx + 1] == 0)
                                     {
@@ -999,7 +1030,7 @@ namespace FWUPG
                                     }
                                     idx += 2;
                                 }
-                                else
+                                else if (rBuf[idx] != 59)
                                 {
                                     Console.WriteLine(string.Format("unknown ACK:[{0:X2}]", rBuf[idx]));
                                     result = 1;
@@ -1023,7 +1054,7 @@ namespace FWUPG
                 }
             }
             pgUpd.Visible = false;
-            if (retry == 4 || ioErrCnt > 100)
+            if (retry == 4 || ioErrCnt > 100 || !port.IsOpen)
             {
                 MessageBox.Show("Unknown Error!");
             }
