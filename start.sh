@@ -4,7 +4,7 @@
 set -eu
 top=$(cd "$(dirname "$0")" && pwd)
 dir=$(cd "${1:-.}" && pwd)
-exe=$top/001_BrisaLix/bin/Debug/net48/BrisaLix.exe
+exe=$top/BrisaLix/bin/Debug/net48/BrisaLix.exe
 [ -f "$exe" ] || dotnet build "$top/BrisaLix.sln" -v q -nologo
 [ -f "$top/stubs/tool/ptyfix.so" ] || gcc -shared -fPIC -O2 -o "$top/stubs/tool/ptyfix.so" "$top/stubs/tool/ptyfix.c" -ldl
 cd "$dir"
