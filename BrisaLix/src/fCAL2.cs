@@ -1954,7 +1954,7 @@ namespace BrisaLix
         /// only bit 0, so 0x0F becomes 0x07 or 0x01. Other levels write the status unchanged. Other
         /// models write nothing and return true.
         /// </summary>
-        private bool setBrisaLixibrationLevel(ref RCVREC dd, int level)
+        private bool setCalibrationLevel(ref RCVREC dd, int level)
         {
             int addr = -1;
             int type = 1;
@@ -1984,7 +1984,7 @@ namespace BrisaLix
                 bool erc = COMMS.accMultiParam(ref dd, type, adic, out SortedDictionary<int, byte[]> resp);
                 if (erc)
                 {
-                    Console.WriteLine("setBrisaLixibrationLevel: {0}", resp);
+                    Console.WriteLine("setCalibrationLevel: {0}", resp);
                     return true;
                 }
                 return false;
@@ -2360,7 +2360,7 @@ namespace BrisaLix
         /// <summary>
         /// Hoff设定复归校正功能,解封功能状态
         /// </summary>
-        private bool resetBrisaLixibration(ref RCVREC dd)
+        private bool resetCalibration(ref RCVREC dd)
         {
             int rc = 0;
             // 0xE4 is the same access that unblocking sends; 0xE5 is sent only here.
@@ -2378,7 +2378,7 @@ namespace BrisaLix
         {
             if (xDev != null && xDev.port != null)
             {
-                if (!resetBrisaLixibration(ref xDev))
+                if (!resetCalibration(ref xDev))
                 {
                     MessageBox.Show("Reset Calibration Failed!");
                     return;
