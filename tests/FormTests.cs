@@ -278,7 +278,7 @@ namespace Tests
                 Assert.Equal("Angle Calibration Parameter abnormal!", Rig.TakeMessage());
                 dev = w.Found();
                 w.Do(() => w.Get<RadioButton>("rbAngle").Checked = true);
-                w.ClickLater("btnDefAnlgeK");
+                w.ClickLater("btnDefAngleK");
                 Assert.Equal("Default Anlge Parameter Writted", Rig.TakeMessage());
                 Assert.Equal(0xD0E6, fix32(dev, 0x30));
             }

@@ -57,10 +57,10 @@ namespace BrisaLix
             this.panel1 = new System.Windows.Forms.Panel();
             this.tabControl1 = new System.Windows.Forms.TabControl();
             this.tabAngle = new System.Windows.Forms.TabPage();
-            this.tlbTorque = new System.Windows.Forms.TableLayoutPanel();
+            this.tlpAngle = new System.Windows.Forms.TableLayoutPanel();
             this.label4 = new System.Windows.Forms.Label();
             this.nudAnglePoints = new System.Windows.Forms.NumericUpDown();
-            this.btnDefAnlgeK = new System.Windows.Forms.Button();
+            this.btnDefAngleK = new System.Windows.Forms.Button();
             this.btnAngleFixP = new System.Windows.Forms.Button();
             this.btnReTorqueDone = new System.Windows.Forms.Button();
             this.btnWriteAngleK = new System.Windows.Forms.Button();
@@ -94,7 +94,7 @@ namespace BrisaLix
             this.panel1.SuspendLayout();
             this.tabControl1.SuspendLayout();
             this.tabAngle.SuspendLayout();
-            this.tlbTorque.SuspendLayout();
+            this.tlpAngle.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.nudAnglePoints)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.dgvAngle)).BeginInit();
             this.tabTorque.SuspendLayout();
@@ -570,7 +570,7 @@ namespace BrisaLix
             // 
             this.tabAngle.BackColor = System.Drawing.Color.White;
             this.tabAngle.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-            this.tabAngle.Controls.Add(this.tlbTorque);
+            this.tabAngle.Controls.Add(this.tlpAngle);
             this.tabAngle.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F, System.Drawing.FontStyle.Bold);
             this.tabAngle.Location = new System.Drawing.Point(28, 4);
             this.tabAngle.Margin = new System.Windows.Forms.Padding(4);
@@ -580,39 +580,39 @@ namespace BrisaLix
             this.tabAngle.TabIndex = 1;
             this.tabAngle.Text = "Angle";
             // 
-            // tlbTorque
+            // tlpAngle
             // 
-            this.tlbTorque.ColumnCount = 5;
-            this.tlbTorque.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 180F));
-            this.tlbTorque.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 180F));
-            this.tlbTorque.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 180F));
-            this.tlbTorque.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 200F));
-            this.tlbTorque.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle());
-            this.tlbTorque.Controls.Add(this.label4, 0, 0);
-            this.tlbTorque.Controls.Add(this.nudAnglePoints, 1, 0);
-            this.tlbTorque.Controls.Add(this.btnDefAnlgeK, 2, 0);
-            this.tlbTorque.Controls.Add(this.btnAngleFixP, 3, 0);
-            this.tlbTorque.Controls.Add(this.btnReTorqueDone, 3, 7);
-            this.tlbTorque.Controls.Add(this.btnWriteAngleK, 3, 4);
-            this.tlbTorque.Controls.Add(this.btnCaliAngle, 3, 1);
-            this.tlbTorque.Controls.Add(this.dgvAngle, 0, 1);
-            this.tlbTorque.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.tlbTorque.Location = new System.Drawing.Point(4, 4);
-            this.tlbTorque.Name = "tlbTorque";
-            this.tlbTorque.RowCount = 11;
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 60F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
-            this.tlbTorque.RowStyles.Add(new System.Windows.Forms.RowStyle());
-            this.tlbTorque.Size = new System.Drawing.Size(758, 417);
-            this.tlbTorque.TabIndex = 13;
+            this.tlpAngle.ColumnCount = 5;
+            this.tlpAngle.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 180F));
+            this.tlpAngle.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 180F));
+            this.tlpAngle.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 180F));
+            this.tlpAngle.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 200F));
+            this.tlpAngle.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle());
+            this.tlpAngle.Controls.Add(this.label4, 0, 0);
+            this.tlpAngle.Controls.Add(this.nudAnglePoints, 1, 0);
+            this.tlpAngle.Controls.Add(this.btnDefAngleK, 2, 0);
+            this.tlpAngle.Controls.Add(this.btnAngleFixP, 3, 0);
+            this.tlpAngle.Controls.Add(this.btnReTorqueDone, 3, 7);
+            this.tlpAngle.Controls.Add(this.btnWriteAngleK, 3, 4);
+            this.tlpAngle.Controls.Add(this.btnCaliAngle, 3, 1);
+            this.tlpAngle.Controls.Add(this.dgvAngle, 0, 1);
+            this.tlpAngle.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.tlpAngle.Location = new System.Drawing.Point(4, 4);
+            this.tlpAngle.Name = "tlpAngle";
+            this.tlpAngle.RowCount = 11;
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 60F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 44F));
+            this.tlpAngle.RowStyles.Add(new System.Windows.Forms.RowStyle());
+            this.tlpAngle.Size = new System.Drawing.Size(758, 417);
+            this.tlpAngle.TabIndex = 13;
             // 
             // label4
             // 
@@ -641,20 +641,20 @@ namespace BrisaLix
             this.nudAnglePoints.Value = new decimal(new int[] { 5, 0, 0, 0 });
             this.nudAnglePoints.ValueChanged += new System.EventHandler(this.nudAnglePoints_ValueChanged);
             // 
-            // btnDefAnlgeK
+            // btnDefAngleK
             // 
-            this.btnDefAnlgeK.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.btnDefAnlgeK.FlatAppearance.BorderColor = System.Drawing.Color.Blue;
-            this.btnDefAnlgeK.FlatAppearance.BorderSize = 3;
-            this.btnDefAnlgeK.Font = new System.Drawing.Font("Times New Roman", 12F, System.Drawing.FontStyle.Bold);
-            this.btnDefAnlgeK.Location = new System.Drawing.Point(363, 3);
-            this.btnDefAnlgeK.Name = "btnDefAnlgeK";
-            this.btnDefAnlgeK.Size = new System.Drawing.Size(174, 54);
-            this.btnDefAnlgeK.TabIndex = 10;
-            this.btnDefAnlgeK.Text = "Write Default Angle Parameter";
-            this.btnDefAnlgeK.UseVisualStyleBackColor = true;
-            this.btnDefAnlgeK.Click += new System.EventHandler(this.btnDefAngleK_Click);
-            this.btnDefAnlgeK.Paint += new System.Windows.Forms.PaintEventHandler(this.btnPaint);
+            this.btnDefAngleK.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.btnDefAngleK.FlatAppearance.BorderColor = System.Drawing.Color.Blue;
+            this.btnDefAngleK.FlatAppearance.BorderSize = 3;
+            this.btnDefAngleK.Font = new System.Drawing.Font("Times New Roman", 12F, System.Drawing.FontStyle.Bold);
+            this.btnDefAngleK.Location = new System.Drawing.Point(363, 3);
+            this.btnDefAngleK.Name = "btnDefAngleK";
+            this.btnDefAngleK.Size = new System.Drawing.Size(174, 54);
+            this.btnDefAngleK.TabIndex = 10;
+            this.btnDefAngleK.Text = "Write Default Angle Parameter";
+            this.btnDefAngleK.UseVisualStyleBackColor = true;
+            this.btnDefAngleK.Click += new System.EventHandler(this.btnDefAngleK_Click);
+            this.btnDefAngleK.Paint += new System.Windows.Forms.PaintEventHandler(this.btnPaint);
             // 
             // btnAngleFixP
             // 
@@ -720,7 +720,7 @@ namespace BrisaLix
             this.dgvAngle.AlternatingRowsDefaultCellStyle = dataGridViewCellStyle1;
             this.dgvAngle.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
             this.dgvAngle.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-            this.tlbTorque.SetColumnSpan(this.dgvAngle, 3);
+            this.tlpAngle.SetColumnSpan(this.dgvAngle, 3);
             dataGridViewCellStyle2.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleRight;
             dataGridViewCellStyle2.BackColor = System.Drawing.SystemColors.Window;
             dataGridViewCellStyle2.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F, System.Drawing.FontStyle.Bold);
@@ -736,7 +736,7 @@ namespace BrisaLix
             this.dgvAngle.RightToLeft = System.Windows.Forms.RightToLeft.No;
             this.dgvAngle.RowHeadersVisible = false;
             this.dgvAngle.RowHeadersWidth = 51;
-            this.tlbTorque.SetRowSpan(this.dgvAngle, 7);
+            this.tlpAngle.SetRowSpan(this.dgvAngle, 7);
             this.dgvAngle.RowTemplate.Height = 27;
             this.dgvAngle.Size = new System.Drawing.Size(534, 302);
             this.dgvAngle.TabIndex = 7;
@@ -974,8 +974,8 @@ namespace BrisaLix
             this.panel1.ResumeLayout(false);
             this.tabControl1.ResumeLayout(false);
             this.tabAngle.ResumeLayout(false);
-            this.tlbTorque.ResumeLayout(false);
-            this.tlbTorque.PerformLayout();
+            this.tlpAngle.ResumeLayout(false);
+            this.tlpAngle.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.nudAnglePoints)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.dgvAngle)).EndInit();
             this.tabTorque.ResumeLayout(false);
@@ -1007,7 +1007,7 @@ namespace BrisaLix
         private System.Windows.Forms.PictureBox pbWrench;
         private System.Windows.Forms.Button btnAngleFixP;
         private System.Windows.Forms.TextBox tbSerial;
-        private System.Windows.Forms.Button btnDefAnlgeK;
+        private System.Windows.Forms.Button btnDefAngleK;
         private System.Windows.Forms.TabControl tabRoot;
         private System.Windows.Forms.TabPage tabOverLoad;
         private System.Windows.Forms.TabPage tabRecal;
@@ -1035,7 +1035,7 @@ namespace BrisaLix
         private System.Windows.Forms.RichTextBox rtbUnlock;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
         private System.Windows.Forms.RichTextBox rtbRecaliDesc;
-        private System.Windows.Forms.TableLayoutPanel tlbTorque;
+        private System.Windows.Forms.TableLayoutPanel tlpAngle;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel2;
         private System.Windows.Forms.Label lbMCounter;
         private System.Windows.Forms.Label lbCalDate;

@@ -65,11 +65,11 @@ namespace BrisaLix
             tlpSwitch.Visible = tlpSwitch.Enabled = false;
             btnCalTorque.Enabled = false;
             btnAngleFixP.Enabled = false;
-            btnDefAnlgeK.Enabled = false;
+            btnDefAngleK.Enabled = false;
             btnCaliAngle.Enabled = false;
             btnWriteTorque.Enabled = false;
             btnWriteAngleK.Enabled = false;
-            btnDefAnlgeK.Visible = btnDefAnlgeK.Enabled = false;
+            btnDefAngleK.Visible = btnDefAngleK.Enabled = false;
             lbMCounter.Visible = lbMCounter.Enabled = false;
             lbCalDate.Visible = lbCalDate.Enabled = false;
             dpCalDate.Visible = dpCalDate.Enabled = false;
@@ -167,7 +167,7 @@ namespace BrisaLix
         /// </summary>
         private bool getHoffmanCalibrationStatus(ref RCVREC dd)
         {
-            var start = 1;
+            var type = 1;
             var len = 1;
             int addr;
             byte[] rec = null;
@@ -206,7 +206,7 @@ namespace BrisaLix
                 // at 0.
                 for (int retry = 0; retry < 3; retry++)
                 {
-                    rec = COMMS.accParam2(ref dd, start, addr, len, null);
+                    rec = COMMS.accParam2(ref dd, type, addr, len, null);
                     if (rec != null && rec.Length == len)
                     {
                         break;
@@ -467,29 +467,29 @@ namespace BrisaLix
         /// tables for ratings below 3, 13, 55, 400 and 1100; at 1100 or above the grid is left as
         /// it is. Column 1 is filled only when fillSamples is set.
         /// </summary>
-        private void fillHCTTTCPS(RCVREC xx, DataGridView dgv, NumericUpDown nud, bool fillSamples)
+        private void fillHCTTTCPS(RCVREC dd, DataGridView dgv, NumericUpDown nud, bool fillSamples)
         {
             List<double> vls = null;
             List<double> sps = null;
-            if (xx.maxTorq < 3)
+            if (dd.maxTorq < 3)
             {
                 vls = new List<double> { 0.1, 0.4, 0.8, 1.2, 1.6, 2 };
                 sps = new List<double> { 0.1, 0.4, 0.8, 1.2, 1.6, 2 };
             }
-            else if (xx.maxTorq < 13)
+            else if (dd.maxTorq < 13)
             {
                 vls = new List<double> { 1, 2.4, 4.8, 7.2, 9.6, 12 };
                 sps = new List<double> { 1, 2.4, 4.8, 7.2, 9.6, 12 };
             }
-            else if(xx.maxTorq < 55){
+            else if(dd.maxTorq < 55){
                 vls = new List<double> { 5, 10, 20, 30, 40, 50 };
                 sps = new List<double> { 5.1, 10.12, 20.15, 30.15, 40.16, 50.17 };
-            }else if(xx.maxTorq < 400)
+            }else if(dd.maxTorq < 400)
             {
                 vls = new List<double> { 20, 35, 70, 140, 210, 280, 350 };
                 sps = new List<double> { 20, 35, 70, 140, 210, 280, 350 };
             }
-            else if (xx.maxTorq < 1100)
+            else if (dd.maxTorq < 1100)
             {
                 vls = new List<double> { 100, 200, 400, 600, 800, 1000 };
                 sps = new List<double> { 100, 200, 400, 600, 800, 1000 };
@@ -779,7 +779,7 @@ namespace BrisaLix
                                                     // only warns.
                                                     if (xDev.KA[0] < 1000 || xDev.KA[0] > 100000)
                                                     {
-                                                        this.btnDefAnlgeK.Visible = this.btnDefAnlgeK.Enabled = true;
+                                                        this.btnDefAngleK.Visible = this.btnDefAngleK.Enabled = true;
                                                         MessageBox.Show("Angle Calibration Parameter abnormal!");
                                                     }
                                                     if (xDev.KA[1] < 100 || xDev.KA[1] > 12000)
@@ -916,7 +916,7 @@ namespace BrisaLix
                             this.tabRoot.Visible = this.tabRoot.Enabled = false;
                             this.btnCalTorque.Enabled = false;
                             this.btnAngleFixP.Enabled = false;
-                            this.btnDefAnlgeK.Enabled = false;
+                            this.btnDefAngleK.Enabled = false;
                             this.btnCaliAngle.Enabled = false;
                             this.lbMCounter.Visible = this.lbMCounter.Enabled = false;
                             this.lbCalDate.Visible = this.lbCalDate.Enabled = false;
@@ -1616,8 +1616,8 @@ namespace BrisaLix
             }
 
             // For example, a rating of 200 gives a minimum of 40.
-            double aa = xDev.maxTorq / 5f;
-            double ax = xDev.getADCfromTorque(aa);
+            double minTorq = xDev.maxTorq / 5f;
+            double minADC = xDev.getADCfromTorque(minTorq);
             double stda, angd, torqd;
             double[] vlx = new double[points];
             double[] vlya = new double[points];
@@ -1636,7 +1636,7 @@ namespace BrisaLix
                 {
                     errf = 2;
                 }
-                else if (torqd < aa)
+                else if (torqd < minTorq)
                 {
                     errf = 3;
                 }
@@ -1650,7 +1650,7 @@ namespace BrisaLix
                 torqd = xDev.getADCfromTorque(torqd);
                 // Because torque is measured from the 20% level, a point at exactly 20% has no
                 // compensation.
-                torqd -= ax;
+                torqd -= minADC;
                 vlya[i] = xDev.getADCfromAngle(angd, torqd);
                 vlyt[i] = torqd;
                 if (calcerr)
@@ -1673,7 +1673,7 @@ namespace BrisaLix
                 nuK[0] = nk[0];
                 nuK[1] = nk[1];
                 // nuK[2] keeps the ADC count of the 20% level. The angle write sends only nuK[0].
-                nuK[2] = (int)Math.Round(ax);
+                nuK[2] = (int)Math.Round(minADC);
                 nuK[3] = 0;
                 this.btnWriteAngleK.Enabled = true;
                 this.btnWriteTorque.Enabled = false;
@@ -1810,7 +1810,7 @@ namespace BrisaLix
         /// </summary>
         private bool defaultAngleK()
         {
-            uint arrD = 0xD0E6;
+            uint angleK = 0xD0E6;
             int addr = 48 ;
             int retry;
             if (xDev == null || xDev.state < DSTA.DONE_W)
@@ -1820,10 +1820,10 @@ namespace BrisaLix
             }
 
             byte[] val = new byte[4];
-            val[0] = (byte)arrD;
-            val[1] = (byte)(arrD >> 8);
-            val[2] = (byte)(arrD >> 16);
-            val[3] = (byte)(arrD >> 24);
+            val[0] = (byte)angleK;
+            val[1] = (byte)(angleK >> 8);
+            val[2] = (byte)(angleK >> 16);
+            val[3] = (byte)(angleK >> 24);
 
             for (retry = 0; retry < 5; retry++)
             {
@@ -2036,23 +2036,23 @@ namespace BrisaLix
             // Asks for one byte at the device's counter address: 0x1F for torque testers, 0x6A for
             // model 2 and 0x61 for model 3. The first byte of the reply is the count.
             int rtype = 1;
-            int radd = 0x01;
+            int rlen = 0x01;
             rec = -1;
             SortedDictionary<int, object> rdic = new SortedDictionary<int, object>();
             SortedDictionary<int, byte[]> resp = new SortedDictionary<int, byte[]>();
             if (dd.pVER == 0x802 || dd.pVER == 0x803)
             {
-                rdic.Add(0x1F, radd);
+                rdic.Add(0x1F, rlen);
             }
             else
             {
                 switch (dd.pModel)
                 {
                     case 0x2:
-                        rdic.Add(0x6A, radd);
+                        rdic.Add(0x6A, rlen);
                         break;
                     case 0x3:
-                        rdic.Add(0x61, radd);
+                        rdic.Add(0x61, rlen);
                         break;
                 }
             }

@@ -71,11 +71,11 @@ namespace eqCOMM
                 foreach (ManagementBaseObject p in managementobject)
                 {
                     string devuid = (string)p.GetPropertyValue("PNPDeviceID");
-                    string lable = (string)p.GetPropertyValue("Name");
+                    string name = (string)p.GetPropertyValue("Name");
                     // A device with no PNPDeviceID gives a null devuid, and this call would throw.
                     if (devuid.Contains(vprefix) && devuid.Contains(pprefix))
                     {
-                        Console.WriteLine("{0}::{1} Found!", lable, devuid);
+                        Console.WriteLine("{0}::{1} Found!", name, devuid);
                         docked = true;
                     }
 
@@ -88,10 +88,10 @@ namespace eqCOMM
         {
             ManagementBaseObject instance = (ManagementBaseObject)e.NewEvent["TargetInstance"];
             string devuid = (string)instance["PNPDeviceID"];
-            string lable = (string)instance["Name"];
+            string name = (string)instance["Name"];
             // e.g. USB\VID_10C4&PID_EA60&REV_0100
             // VID and PID are what we're looking for
-            Console.WriteLine("{0}::{1} Inserted...", lable, devuid);
+            Console.WriteLine("{0}::{1} Inserted...", name, devuid);
 
 
             bool emb_dev = false;
@@ -128,7 +128,7 @@ namespace eqCOMM
 			else if (devuid.Contains("VID_0416"))
 			{
 				emb_dev = true;
-				Console.WriteLine("Found {0}", lable);
+				Console.WriteLine("Found {0}", name);
 			}
 			if (emb_dev)
             {
@@ -178,8 +178,8 @@ namespace eqCOMM
             ManagementBaseObject instance = (ManagementBaseObject)e.NewEvent["TargetInstance"];
             bool emb_dev = false;
             string devuid = (string)instance["PNPDeviceID"];
-            string lable = (string)instance["Name"];
-            Console.WriteLine("{0}::{1} removed!", lable, devuid);
+            string name = (string)instance["Name"];
+            Console.WriteLine("{0}::{1} removed!", name, devuid);
 
             // This list has no VID_0483/PID_DF11 entry, unlike the insert list. Removing such a
             // device leaves its portDic entry in place.

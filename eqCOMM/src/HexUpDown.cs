@@ -22,13 +22,13 @@ namespace eqCOMM
         {
             try
             {
-                string fooString = Text;
-                if (!String.IsNullOrEmpty(fooString))
+                string hexText = Text;
+                if (!String.IsNullOrEmpty(hexText))
                 {
-                    if (fooString.StartsWith("0x"))
-                        fooString = fooString.Substring(2);
+                    if (hexText.StartsWith("0x"))
+                        hexText = hexText.Substring(2);
                     // Convert.ToInt32 with base 16 takes at most eight hex digits.
-                    decimal val = Convert.ToDecimal(Convert.ToInt32(fooString, 16));
+                    decimal val = Convert.ToDecimal(Convert.ToInt32(hexText, 16));
                     val = Math.Max(val, Minimum);
                     val = Math.Min(val, Maximum);
                     Value = val;

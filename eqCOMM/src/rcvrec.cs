@@ -291,41 +291,41 @@ namespace eqCOMM
         /// </summary>
         public double[] curveFittingAKI(double[] yVal, double[] xVal)
         {
-            double[] Burg = new double[9];
+            double[] terms = new double[9];
             double[] fitting = new double[3];
-            Burg[0] = yVal[1] - yVal[0];
-            Burg[1] = xVal[2] - xVal[0];
-            Burg[2] = yVal[2] - yVal[0];
-            Burg[3] = xVal[1] - xVal[0];
-            Burg[4] = xVal[2] - xVal[0];
-            Burg[5] = xVal[1] * xVal[1] - xVal[0] * xVal[0];
-            Burg[6] = xVal[1] - xVal[0];
-            Burg[7] = xVal[2] * xVal[2] - xVal[0] * xVal[0];
-            Burg[8] = Burg[4] * Burg[5] - Burg[6] * Burg[7];
-            if (Burg[8] == 0)
+            terms[0] = yVal[1] - yVal[0];
+            terms[1] = xVal[2] - xVal[0];
+            terms[2] = yVal[2] - yVal[0];
+            terms[3] = xVal[1] - xVal[0];
+            terms[4] = xVal[2] - xVal[0];
+            terms[5] = xVal[1] * xVal[1] - xVal[0] * xVal[0];
+            terms[6] = xVal[1] - xVal[0];
+            terms[7] = xVal[2] * xVal[2] - xVal[0] * xVal[0];
+            terms[8] = terms[4] * terms[5] - terms[6] * terms[7];
+            if (terms[8] == 0)
             {
                 fitting[0] = 0;
             }
             else
             {
-                fitting[0] = (Burg[0] * Burg[1] - Burg[2] * Burg[3]) / Burg[8];
+                fitting[0] = (terms[0] * terms[1] - terms[2] * terms[3]) / terms[8];
             }
 
-            Burg[0] = yVal[2] - yVal[0];
-            Burg[1] = fitting[0] * (xVal[2] * xVal[2] - xVal[0] * xVal[0]);
-            Burg[2] = xVal[2] - xVal[0];
-            if (Burg[2] == 0)
+            terms[0] = yVal[2] - yVal[0];
+            terms[1] = fitting[0] * (xVal[2] * xVal[2] - xVal[0] * xVal[0]);
+            terms[2] = xVal[2] - xVal[0];
+            if (terms[2] == 0)
             {
                 fitting[1] = 0;
             }
             else
             {
-                fitting[1] = (Burg[0] - Burg[1]) / Burg[2];
+                fitting[1] = (terms[0] - terms[1]) / terms[2];
             }
-            Burg[0] = yVal[0];
-            Burg[1] = fitting[0] * xVal[0] * xVal[0];
-            Burg[2] = fitting[1] * xVal[0];
-            fitting[2] = Burg[0] - Burg[1] - Burg[2];
+            terms[0] = yVal[0];
+            terms[1] = fitting[0] * xVal[0] * xVal[0];
+            terms[2] = fitting[1] * xVal[0];
+            fitting[2] = terms[0] - terms[1] - terms[2];
             return fitting;
         }
 
