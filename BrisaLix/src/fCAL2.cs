@@ -303,7 +303,7 @@ namespace BrisaLix
                 res |= 0x4;
             }
             // The result does not depend on whether this write succeeds.
-            if (paramDic?.Count > 0)
+            if (paramDic.Count > 0)
             {
                 bool rc = COMMS.accMultiParam(ref dd, 0, paramDic, out resp);
                 if (rc)
@@ -419,8 +419,7 @@ namespace BrisaLix
             dd.pVER = BitConverter.ToUInt16(buff, 10);
             uint cfg = BitConverter.ToUInt32(buff, 12);
             // Only the low 4 bits of the config word are the ADC setting.
-            byte adc = (byte)(cfg & 15);
-            dd.ADC = adc;
+            dd.ADC = (byte)(cfg & 15);
             if (dd.pVER == 0x802 || dd.pVER == 0x803)
             {
                 dd.K[0, 0] = BitConverter.ToInt32(buff, 32);
@@ -1165,13 +1164,6 @@ namespace BrisaLix
             {
                 for (x = 0; x < 4; x++) wrench.KA[x] = dd.KA[x];
             }
-            byte[] bs = dd.bSerial;
-            this.Invoke(new Action(() =>
-            {
-                double ll = Math.Round(wrench.maxTorq * 0.2, wrench.fixP);
-                ll = Math.Round(wrench.maxTorq * 0.6, wrench.fixP);
-                ll = Math.Round(wrench.maxTorq, wrench.fixP);
-            }));
             Console.WriteLine("new wrench added...");
             return 0;
         }
@@ -1236,7 +1228,7 @@ namespace BrisaLix
             int n = vecY.Length;
             if (n < 1) return false;
             double k1 = MathNet.Numerics.LinearRegression.SimpleRegression.FitThroughOrigin(vecX, vecY);
-            k1 = (0x400) / (k1 * Math.Pow(10, fixp));
+            k1 = 0x400 / (k1 * Math.Pow(10, fixp));
             KK[0] = (int)Math.Round(k1);
             return true;
         }
@@ -1560,7 +1552,6 @@ namespace BrisaLix
                 // Each error compares the corrected angle, rounded to tenths, with the reference
                 // in tenths.
                 EE[ci] = 100 * (ee - ed[ci]) / ed[ci];
-                double egg = xDev.calcAngle(xx[ci], yy[ci]);
             }
 
             return true;
@@ -1715,10 +1706,6 @@ namespace BrisaLix
                 e.Cancel = true;
                 MessageBox.Show("Please Enter Value!");
             }
-            else
-            {
-
-            }
         }
 
         private void dgvAngle_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
@@ -1728,10 +1715,6 @@ namespace BrisaLix
             {
                 e.Cancel = true;
                 MessageBox.Show("Please Enter Value!");
-            }
-            else
-            {
-
             }
         }
         /// <summary>
@@ -1909,7 +1892,7 @@ namespace BrisaLix
         {
             bool mousePressed = false;
             Control ctl = sender as Control;
-            Rectangle rc = (sender as Control).ClientRectangle;
+            Rectangle rc = ctl.ClientRectangle;
             if (rc.Contains(ctl.PointToClient(Control.MousePosition)))
             {
                 if ((Control.MouseButtons & MouseButtons.Left) != 0)
@@ -2114,7 +2097,7 @@ namespace BrisaLix
             v_mday = (int)(dTi >> 17) & 0x1f;
             v_hour = (int)(dTi >> 12) & 0x1f;
             v_min = (int)(dTi >> 6) & 0x3f;
-            v_sec = (int)(dTi) & 0x3f;
+            v_sec = (int)dTi & 0x3f;
             // A field out of range, such as day 0 or 31 April, leaves dt at the current time and
             // makes the result false.
             if (v_mon >= 1 && v_mon <= 12 && v_mday >= 1 && v_mday <= DateTime.DaysInMonth(v_year, v_mon) && v_hour < 24 && v_min < 60 && v_sec < 60)
@@ -2214,12 +2197,12 @@ namespace BrisaLix
             // The sheet name is the tool name plus the number of sheets already present, so with 2
             // sheets it is "name 2". A taken name gets _T1, _T2 and so on, and a new workbook gets
             // the name with a trailing space.
-            string sheetNamet = $"{aName} {(sheetCount > 0 ? sheetCount.ToString() : null)}";
-            string sheetName = $"{sheetNamet}";
+            string baseName = $"{aName} {(sheetCount > 0 ? sheetCount.ToString() : null)}";
+            string sheetName = baseName;
             int i = 1;
             while (wb.Worksheets.Contains(sheetName))
             {
-                sheetName = $"{sheetNamet}_T{i}";
+                sheetName = $"{baseName}_T{i}";
                 i++;
             }
             wsht = wb.Worksheets.Add(sheetName);
@@ -2233,7 +2216,7 @@ namespace BrisaLix
             wsht.Cell(2, 2).Style.Alignment.SetHorizontal(ClosedXML.Excel.XLAlignmentHorizontalValues.Left);
             wsht.Cell(3, 1).Value = "SERIAL NUMBER:";
             wsht.Cell(3, 1).Style.Alignment.SetHorizontal(ClosedXML.Excel.XLAlignmentHorizontalValues.Right);
-            wsht.Cell(3, 2).Value = dd.dispName.ToString();
+            wsht.Cell(3, 2).Value = dd.dispName;
             wsht.Cell(3, 2).Style.Alignment.SetHorizontal(ClosedXML.Excel.XLAlignmentHorizontalValues.Left);
             wsht.Cell(4, 1).Value = "STATUS:";
             wsht.Cell(4, 1).Style.Alignment.SetHorizontal(ClosedXML.Excel.XLAlignmentHorizontalValues.Right);
@@ -2300,7 +2283,7 @@ namespace BrisaLix
                 Console.WriteLine(ex.Message);
             }
             wsht.Columns().AdjustToContents();
-            wsht.Cell(rows = rows + 1, 1).SetActive(true);
+            wsht.Cell(rows + 1, 1).SetActive(true);
             wb.Worksheet(1).SetTabActive();
             bool saved = false;
             try
@@ -2348,7 +2331,7 @@ namespace BrisaLix
         private void btnExpOverLoad_Click(object sender, EventArgs e)
         {
             string exfile = chooseFile();
-            if (exfile != null && !String.IsNullOrEmpty(exfile))
+            if (!String.IsNullOrEmpty(exfile))
             {
                 if (xDev != null && xDev.port != null)
                 {

@@ -949,7 +949,7 @@ namespace eqCOMM
         /// Clearing builds the mask with the int shift, so bit 31 would need care. The bits used
         /// here stay at 15 or below.
         /// </summary>
-        private void bs(int bit, bool set) => f = set ? (f | (uint)(1 << bit)) : (uint)(f & (uint)~(1 << bit));
+        private void bs(int bit, bool set) => f = set ? (f | (uint)(1 << bit)) : (f & (uint)~(1 << bit));
     }
     public class GYXLREC
     {

@@ -219,7 +219,6 @@ namespace eqCOMM {
     public static byte[] runCmdEx(byte[] cmds, ref RCVREC devInfo) { // encrypted command
       byte[] rcvByte = new byte[256];
       int rcv_n;
-      int rcv_l = 6;
 
       var key = XXTEA.rotKey(devInfo.rotKey);
       byte[] fbuff = URTR.encCmd(cmds, key, ref devInfo);
@@ -260,7 +259,7 @@ namespace eqCOMM {
         port.Dispose();
       }
 
-      stick = (DateTime.Now).Ticks;
+      stick = DateTime.Now.Ticks;
 
       // Polls every 5 ms; each read resets the budget to 10 polls, so reception ends about 50 ms
       // after the last byte, or about 250 ms if nothing arrives.
@@ -283,10 +282,6 @@ namespace eqCOMM {
                 Console.WriteLine(string.Format("Read Bytes ({0}) @ {1}ms", r, lasttick));
                 loopCount = 10;
               }
-
-              // FIND length
-              if (rcv_n > 3)
-                rcv_l = rcvByte[1];
             }
 
             Thread.Sleep(5);
@@ -383,7 +378,7 @@ namespace eqCOMM {
 
       SerialPort port = new SerialPort(devInfo.portName);
       port.BaudRate = devInfo.baud;
-      port.Parity = System.IO.Ports.Parity.None;
+      port.Parity = Parity.None;
       port.DataBits = 8;
       port.StopBits = StopBits.One;
       port.Handshake = Handshake.None;
@@ -542,7 +537,6 @@ namespace eqCOMM {
         port.ReadTimeout = 500;
         port.WriteTimeout = 500;
 
-        long tick = DateTime.Now.Ticks + 5000000; //500ms timeout
         Thread.Sleep(10);
         try {
           port.Open();
@@ -618,7 +612,6 @@ namespace eqCOMM {
           WriteTimeout = 500
         };
 
-        long tick = DateTime.Now.Ticks + 5000000; //500ms timeout
         Thread.Sleep(10);
         try {
           port.Open();
@@ -681,7 +674,7 @@ namespace eqCOMM {
       Thread.Sleep(500);
       var port = new SerialPort(devInfo.portName) {
         BaudRate = devInfo.baud,
-        Parity = System.IO.Ports.Parity.None,
+        Parity = Parity.None,
         DataBits = 8,
         StopBits = StopBits.One,
         Handshake = Handshake.None,

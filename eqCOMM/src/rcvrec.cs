@@ -187,7 +187,7 @@ namespace eqCOMM
                 }
                 else
                 {
-                    tmp = (double)adc1 * 1024 / kv[0, negative];
+                    tmp = adc1 * 1024 / kv[0, negative];
                 }
 
                 torq = (float)tmp;
@@ -234,7 +234,7 @@ namespace eqCOMM
                 }
                 else
                 {
-                    tmp = (double)adcA * 1024 / KK[0];
+                    tmp = adcA * 1024 / KK[0];
                 }
 
                 torq = (float)tmp;
