@@ -287,8 +287,8 @@ namespace BrisaLix
                     else
                     {
                         res |= 0x1;
-                        paramDic.Add(0x77, new byte[] { 0xA5 });
-                        Console.WriteLine("Update EffectiveLengthCorrectionFlag(FIX: 0x77): from 0x{0:X02} to 0x{1:X02}", corrFlag, 0xa5);
+                        paramDic.Add(0x77, new byte[] { newValue });
+                        Console.WriteLine("Update EffectiveLengthCorrectionFlag(FIX: 0x77): from 0x{0:X02} to 0x{1:X02}", corrFlag, newValue);
                     }
                 }
                 else
@@ -1032,7 +1032,7 @@ namespace BrisaLix
         /// </summary>
         private void sendAwakeAck(ref RCVREC dev)
         {
-            byte[] buff = new byte[6] { 0xA5, 6, 0xF1, 0x44, 0, 0 };
+            byte[] buff = new byte[6] { CMD.START, 6, CMD.CONTROL, 0x44, 0, 0 };
             // The CRC is computed over the first length − 2 bytes, here 4.
             URTR.calcCRC(buff, 0, buff[1] - 2, true);
             lock (dev)
@@ -1916,7 +1916,7 @@ namespace BrisaLix
         /// </summary>
         private void cmdControl(ref RCVREC myDev, byte ctlCmd, byte opt)
         {
-            byte[] buff = new byte[8] { 0xA5, 7, ctlCmd, opt, 0, 0, 0, 0 };
+            byte[] buff = new byte[8] { CMD.START, 7, ctlCmd, opt, 0, 0, 0, 0 };
             URTR.calcCRC(buff, 0, buff[1] - 2, true);
             try
             {
@@ -1995,7 +1995,7 @@ namespace BrisaLix
                     // is checked.
                     for (int i = 0; i < 5; i++)
                     {
-                        cmdControl(ref xDev, 0xF1, 0xFF);
+                        cmdControl(ref xDev, CMD.CONTROL, 0xFF);
                         Thread.Sleep(5);
                     }
                 }
@@ -2121,24 +2121,24 @@ namespace BrisaLix
             fixp = dd.fixP & 0xf;
             switch (mvd)
             {
-                case 0: unitstr = "Nm"; break;
-                case 5:
+                case UNIT.N_m: unitstr = "Nm"; break;
+                case UNIT.cNm:
                     unitstr = "cNm";
-                    torv = CMM.torqConvertF(torv, 0u, 5u, fixp);
+                    torv = CMM.torqConvertF(torv, UNIT.N_m, UNIT.cNm, fixp);
                     break;
-                case 1:
+                case UNIT.in_lb:
                     unitstr = "in.lb";
                     if (fixp > 0) fixp--;
-                    torv = CMM.torqConvertF(torv, 0u, 1u, fixp);
+                    torv = CMM.torqConvertF(torv, UNIT.N_m, UNIT.in_lb, fixp);
                     break;
-                case 2:
+                case UNIT.ft_lb:
                     unitstr = "ft.lb";
-                    torv = CMM.torqConvertF(torv, 0u, 2u, fixp);
+                    torv = CMM.torqConvertF(torv, UNIT.N_m, UNIT.ft_lb, fixp);
                     break;
-                case 3:
+                case UNIT.kg_cm:
                     unitstr = "kg.cm";
                     if (fixp > 0) fixp--;
-                    torv = CMM.torqConvertF(torv, 0u, 3u, fixp);
+                    torv = CMM.torqConvertF(torv, UNIT.N_m, UNIT.kg_cm, fixp);
                     break;
                 default:
                     unitstr = "unknow";

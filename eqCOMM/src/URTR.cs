@@ -193,7 +193,7 @@ namespace eqCOMM {
 
       // The marker byte depends on the receiver protocol version: below 41 uses 0xA8, otherwise
       // 0xA6. runCmdEx accepts either one in the reply.
-      fbuff[0] = xDev.vProtocol < 41 ? (byte)0xa8 : (byte)0xA6;
+      fbuff[0] = xDev.vProtocol < 41 ? CMD.ENCSTART2 : CMD.ENCSTART;
       // The length is a single byte, so the ciphertext must stay at or below 253 bytes.
       fbuff[1] = (byte)(hex.Length + 2);
       Array.Copy(hex, 0, fbuff, 2, hex.Length);
@@ -301,7 +301,7 @@ namespace eqCOMM {
         // block.
         if (rcv_n > 16) {
           Console.WriteLine("runCmdEx: pkt {0:X2} {1:X2}", rcvByte[0], rcvByte[1]);
-          if (rcvByte[0] == 0xa6 || rcvByte[0] == 0xa8) {
+          if (rcvByte[0] == CMD.ENCSTART || rcvByte[0] == CMD.ENCSTART2) {
             var plen = rcvByte[1] - 2;
 
             // Take stops at the buffer end, so a length byte larger than what arrived yields a
@@ -426,7 +426,7 @@ namespace eqCOMM {
         }
 
         if (rcv_n > 0) {
-          if ((rcvByte[0] == 0xa5) && (rcvByte[2] == cmds[2]))
+          if ((rcvByte[0] == CMD.START) && (rcvByte[2] == cmds[2]))
           {
             if (URTR.calcCRC(rcvByte, 0, rcvByte[1] - 2, false)) {
               success = true;
@@ -764,7 +764,7 @@ namespace eqCOMM {
 
       pinned.Free();
 
-      if (pkt.command != 0xe2 && pkt.length < 24) {
+      if (pkt.command != CMD.DRAIN_UPLOAD && pkt.length < 24) {
         if (pkt.length > 0) Console.WriteLine(string.Format("Packet Error CMD:{0}, LEN{1}", pkt.command, pkt.length));
 
         return null;
@@ -934,12 +934,12 @@ namespace eqCOMM {
 
           // For units 1 and 3 the target is scaled down again and precision drops by one before
           // conversion from unit 0; the result is then rounded to that precision.
-          if (wRec.unit == 1 || wRec.unit == 3) {
+          if (wRec.unit == UNIT.in_lb || wRec.unit == UNIT.kg_cm) {
             wRec.tTorque /= 10;
             ofp--;
           }
 
-          wRec.tTorque = CMM.torqConvertF(wRec.tTorque, 0, wRec.unit, ofp);
+          wRec.tTorque = CMM.torqConvertF(wRec.tTorque, UNIT.N_m, wRec.unit, ofp);
           wRec.tTorque = (float)Math.Round(wRec.tTorque, ofp);
           wRec.mode = 0;
 
