@@ -385,8 +385,8 @@ namespace eqCOMM {
       port.ReadTimeout = 500;
       port.WriteTimeout = 500;
 
-      // 5,000,000 ticks is 500 ms, the wait for the first byte. After any data arrives, line 358
-      // shortens the deadline to 5 ms past the latest read.
+      // 5,000,000 ticks is 500 ms, the wait for the first byte. After any data arrives, each read
+      // below moves the deadline to 5 ms past it.
       long tick = DateTime.Now.Ticks + 5000000; //500ms timeout
       Thread.Sleep(10);
       try {

@@ -22,7 +22,7 @@ namespace FWUPG
             List<string> linStr = new List<string>();
             byte[] rBuf = new byte[256];
             string line = string.Empty;
-			// This is never set to true in the code shown, so the sleep command below is not sent.
+			// This is never set to true, so the sleep command below is not sent.
 			bool resetRF = false;
 
             while((line = sr.ReadLine()) != null)
